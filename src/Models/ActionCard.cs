@@ -1,0 +1,13 @@
+using System.Windows.Media;
+
+namespace Solrevo.Office365Backup.Models;
+
+/// <summary>
+/// Clickable dashboard card. Equality compares brushes by reference.
+/// </summary>
+public sealed record ActionCard(
+    string Title,
+    string Description,
+    string Icon,
+    Brush AccentBrush,
+    Brush BackgroundBrush);

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace Solrevo.Office365Backup.Views
+{
+    public partial class LoadingWindow : Window
+    {
+        public LoadingWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}
