@@ -18,4 +18,4 @@ public sealed record BackupJobListItem(
     Brush IconBrush,
     Brush StatusBrush,
     Brush StatusTextBrush,
-    bool ShowsProgress);
+    bool ShowsProgress = false);

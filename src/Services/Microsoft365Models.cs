@@ -39,7 +39,7 @@ public sealed class MockBackupJobService : IBackupJobService
     /// <summary>
     /// Sample jobs cover each status the list can show.
     /// </summary>
-    private readonly List<Solrevo.Office365Backup.Models.BackupJobSummary> jobs =
+    private readonly List<BackupJobSummary> jobs =
     [
         new("job-finance", "Finance Mailbox Backup", "Mailbox", "Selective", "Incremental", @"D:\Backup\", "Completed"),
         new("job-sales", "Sales OneDrive Backup", "OneDrive", "Complete", "Full", @"D:\Backup\Sales\", "Running"),
@@ -48,11 +48,11 @@ public sealed class MockBackupJobService : IBackupJobService
         new("job-legal", "Legal Archive Backup", "Mailbox", "Complete", "Full", @"F:\Legal\", "Not Started")
     ];
 
-    public Task<IReadOnlyList<Solrevo.Office365Backup.Models.BackupJobSummary>> GetJobsAsync(CancellationToken cancellationToken = default)
+    public Task<IReadOnlyList<BackupJobSummary>> GetJobsAsync(CancellationToken cancellationToken = default)
     {
         // The live list is returned, not a copy, so a later create or delete changes what an
         // earlier caller holds; enumerating it during such a change throws.
-        return Task.FromResult<IReadOnlyList<Solrevo.Office365Backup.Models.BackupJobSummary>>(jobs);
+        return Task.FromResult<IReadOnlyList<BackupJobSummary>>(jobs);
     }
 
     public Task<string> CreateJobAsync(Solrevo.Office365Backup.Models.CreateBackupJobDraft draft, CancellationToken cancellationToken = default)
@@ -60,7 +60,7 @@ public sealed class MockBackupJobService : IBackupJobService
         string jobId = "job-" + Guid.NewGuid().ToString("N");
         // New jobs go to the front so the newest job lists first; the "N" format gives 32 hex
         // digits with no dashes, e.g. "job-3f2a...".
-        jobs.Insert(0, new Solrevo.Office365Backup.Models.BackupJobSummary(
+        jobs.Insert(0, new BackupJobSummary(
             jobId,
             draft.JobName,
             draft.BackupSource,

@@ -16,16 +16,15 @@ public sealed class MockMicrosoft365AccountService : IMicrosoft365AccountService
         Microsoft365ConnectionRequest request,
         CancellationToken cancellationToken = default)
     {
-        // Users, groups and mailboxes are all 248 here; callers should not infer that these counts
-        // are related.
+        // Users, mailboxes and OneDrive accounts are all 248 here; callers should not infer that
+        // these counts are related.
         var result = new Microsoft365ConnectionResult(
-            IsSuccess: true,
+            IsVerified: true,
             TenantName: "contoso.onmicrosoft.com",
-            Users: 248,
-            Groups: 248,
+            UsersFound: 248,
             Mailboxes: 248,
-            SharePointSites: 34,
-            LastSync: null);
+            OneDriveAccounts: 248,
+            SharePointSites: 34);
 
         return Task.FromResult(result);
     }

@@ -1,15 +1,15 @@
 using Microsoft.Win32;
 using Solrevo.Office365Backup.ViewModels;
-using Solrevo.Office365Backup.ViewModels.Wizard;
 using Solrevo.Office365Backup.Views;
 using System.Collections.ObjectModel;
 using RelayCommand = Solrevo.Office365Backup.ViewModels.RelayCommand;
 using System.Windows;
 using System.Windows.Input;
-using Solrevo.Office365Backup.LicenseManagement;
 using System.Windows.Threading;
 using TaskService = Microsoft.Win32.TaskScheduler.TaskService;
 using TaskState = Microsoft.Win32.TaskScheduler.TaskState;
+using Type = CommonAPI.Type;
+using StatusEnum = CommonAPI.StatusEnum;
 
 namespace Solrevo.Office365Backup.ViewModels
 {

@@ -193,9 +193,9 @@ namespace Solrevo.Office365Backup.ViewModels
                     BackupSelection = new BackupSelectionStepViewModel(source => SelectedBackupSource = source);
                    SharePointDataSelection = new SharePointDataSelectionStepViewModel();
                     Microsoft365DataSelection = new Microsoft365DataSelectionStepViewModel();
-                    BackupOptions = new BackupOptionsStepViewModel();
-                    Destination = new DestinationStepViewModel();
                     Draft = new CreateBackupJobDraft();
+                    BackupOptions = new BackupOptionsStepViewModel(Draft);
+                    Destination = new DestinationStepViewModel();
                     ReviewCreate = new ReviewCreateStepViewModel(Draft);
 
                     RefreshSteps();

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using CommonAPI;
 using LocalOprations;
 using Microsoft.Win32.TaskScheduler;
+using Trigger = Microsoft.Win32.TaskScheduler.Trigger;
 using Solrevo.Office365Backup.Models;
 using Solrevo.Office365Backup.Views;
 using System.Collections.Generic;
@@ -80,8 +81,9 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
     private readonly SchedulerService _schedulerService = new();
 
 
-    public BackupOptionsStepViewModel()
+    public BackupOptionsStepViewModel(CreateBackupJobDraft draft)
     {
+        this.draft = draft;
         SelectSchedulePatternCommand = new RelayCommand<ScheduleOption>(SelectSchedulePattern);
         SelectRunModeCommand = new RelayCommand<ScheduleOption>(SelectRunMode);
         SelectMailboxFormatCommand = new RelayCommand<OutputFormatOption>(x => SelectFormat(MailboxFormats, x));
@@ -113,19 +115,7 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
 
     public DateTime? EndDate
     {
-        get
-        {
-            if (hasNoEndDate == true)
-            {
-                hasNoEndDate = false;
-
-            }
-            else
-            {
-                hasNoEndDate = true;
-            }
-            return endDate;
-        }
+        get => endDate;
         set
         {
 
@@ -823,6 +813,32 @@ public sealed class ScheduleDayOption : ViewModelBase
 
 
 /// <summary>
+/// Output format entry; the step keeps one selected per list.
+/// </summary>
+public sealed class OutputFormatOption : ViewModelBase
+{
+    private bool isSelected;
+
+    public OutputFormatOption(string title, bool isSelected = false)
+    {
+        Title = title;
+        this.isSelected = isSelected;
+    }
+
+    public string Title { get; }
+
+    public bool IsSelected
+    {
+        get => isSelected;
+        set
+        {
+            isSelected = value;
+            OnPropertyChanged();
+        }
+    }
+}
+
+/// <summary>
 /// Input for SchedulerService.CreateTrigger. A null ExpireDateTime means no end. MonthlyDay is set
 /// only for monthly schedules and weekdays only for weekly ones.
 /// </summary>
@@ -913,7 +929,7 @@ public sealed class BackupTypeOption : ViewModelBase
 {
     private bool isSelected;
 
-    public BackupTypeOption(string title, string description, string note, string icon, bool isSelected)
+    public BackupTypeOption(string title, string description, string note, string icon, bool isSelected = false)
     {
         Title = title;
         Description = description;

@@ -1,10 +1,8 @@
 using CommonAPI;
 using LocalOprations;
 using MOCommunicator;
-using Solrevo.Office365Backup.Helpers;
 using Solrevo.Office365Backup.Models;
 using Solrevo.Office365Backup.Services;
-using Solrevo.Office365Backup.ViewModels.Authentication;
 using Solrevo.Office365Backup.Views;
 using System;
 using System.Collections.Generic;
@@ -28,7 +26,7 @@ namespace Solrevo.Office365Backup.ViewModels
         private readonly object _collectionLock = new object();
         private Microsoft365UserOption selectedUser;
         private LocalOprations.CExecutionHandlerForBackend CExeHandler;
-        private LogGenerator logger;
+        private LogGenerator logger = new LogGenerator();
         public CreateBackupJobDraft draft;
         public string erorr;
         public ObservableCollection<Items> SelectedFolderItems { get; set; } = new ObservableCollection<Items>();
@@ -893,7 +891,7 @@ namespace Solrevo.Office365Backup.ViewModels
 
         public async Task GetUsers()
         {
-            m_objJob = CJobConfig.jobDetails;
+            m_job = m_objJob = CJobConfig.jobDetails;
             try
             { 
                 string erorr = null;
@@ -1153,7 +1151,7 @@ namespace Solrevo.Office365Backup.ViewModels
             if (node.IsFolder && node.Children != null)
             {
                 // OneDrive displays folders specifically above standalone files
-                var processingList = isMailbox
+                IEnumerable<SelectableFolderNodeMail> processingList = isMailbox
                     ? node.Children
                     : node.Children.OrderByDescending(c => c.IsFolder);
 

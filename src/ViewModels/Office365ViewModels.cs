@@ -163,6 +163,7 @@ public sealed class ShellViewModel : ViewModelBase
             m_LicController = new LicenseController(m_ToolId, m_ToolName);
             m_ToolVersion = m_LicController.GetLicenceStatus(15);
             licenses();
+            SetupTimer();
         }
         catch (Exception)
         {

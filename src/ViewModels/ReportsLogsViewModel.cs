@@ -2,6 +2,8 @@ using CommonAPI;
 using LocalOprations;
 using MOCommunicator;
 using Microsoft.Win32.TaskScheduler;
+using Action = System.Action;
+using Task = System.Threading.Tasks.Task;
 using Solrevo.Office365Backup.Models;
 using Solrevo.Office365Backup.Services;
 using Solrevo.Office365Backup.Views;

@@ -109,3 +109,5 @@ public sealed class ReviewCreateStepViewModel : ViewModelBase
 public sealed record ReviewDetailRow(string Label, string Value);
 
 public sealed record ReviewSummaryTile(string Title, string Value, string Icon);
+
+public sealed record SelectionSummaryRow(string Label, string Value, string Icon);

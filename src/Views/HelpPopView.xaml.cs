@@ -1,8 +1,6 @@
 using Solrevo.Office365Backup.ViewModels;
-using Solrevo.Office365Backup.Ws;
 using System.Diagnostics;
 using System.Windows;
-using static Solrevo.Office365Backup.Views.MicrosoftSharePointSection;
 
 namespace Solrevo.Office365Backup.Views
 {

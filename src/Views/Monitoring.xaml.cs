@@ -1,7 +1,5 @@
 using CommonAPI;
-using Solrevo.Office365Backup.MethodHelpers;
 using Solrevo.Office365Backup.Views;
-using Solrevo.Office365Backup.Ws;
 using System.Windows;
 using System.Windows.Controls;
 

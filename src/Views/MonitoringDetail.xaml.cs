@@ -1,7 +1,6 @@
 using CommonAPI;
 using LocalOprations;
 using Solrevo.Office365Backup.Views;
-using Solrevo.Office365Backup.Ws;
 using System.Windows.Controls;
 using System.Windows.Threading;
 

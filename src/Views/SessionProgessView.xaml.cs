@@ -1,6 +1,4 @@
-using CommonAPI.Interfaces;
 using LocalOprations;
-using Solrevo.Office365Backup.Ws;
 using System.Windows.Controls;
 using Solrevo.Office365Backup.Views;
 

@@ -51,7 +51,7 @@ namespace Solrevo.Office365Backup.Views
             var popWindow = new license()
             {
                 Owner = System.Windows.Window.GetWindow(this),
-
+                m = DataContext as ViewModels.ShellViewModel
             };
 
             popWindow.ShowDialog();

@@ -1,0 +1,122 @@
+using Microsoft.Win32.TaskScheduler;
+using Solrevo.Office365Backup.Models;
+using Solrevo.Office365Backup.ViewModels;
+
+namespace Office365Backup.Tests;
+
+public class WizardTests
+{
+    private static readonly DateTime Start = new(2026, 12, 20, 1, 30, 0);
+
+    [Fact]
+    public void CreateTrigger_GivesATriggerForEachScheduleType_FromTheStartTime()
+    {
+        var scheduler = new SchedulerService();
+
+        var once = scheduler.CreateTrigger(new ScheduleData { ScheduleType = ScheduleType.OneTime, StartDateTime = Start });
+        Assert.IsType<TimeTrigger>(once);
+        Assert.Equal((Start, DateTime.MaxValue), (once.StartBoundary, once.EndBoundary));
+
+        var daily = Assert.IsType<DailyTrigger>(scheduler.CreateTrigger(new ScheduleData
+        {
+            ScheduleType = ScheduleType.Daily, StartDateTime = Start, DaysInterval = 3, ExpireDateTime = Start.AddMonths(1)
+        }));
+        Assert.Equal((3, Start, Start.AddMonths(1)), (daily.DaysInterval, daily.StartBoundary, daily.EndBoundary));
+
+        var weekly = Assert.IsType<WeeklyTrigger>(scheduler.CreateTrigger(new ScheduleData
+        {
+            ScheduleType = ScheduleType.Weekly, StartDateTime = Start, WeeklyInterval = 2,
+            SelectedWeekDays = { DayOfWeek.Sunday, DayOfWeek.Wednesday, DayOfWeek.Saturday }
+        }));
+        Assert.Equal(DaysOfTheWeek.Sunday | DaysOfTheWeek.Wednesday | DaysOfTheWeek.Saturday, weekly.DaysOfWeek);
+        Assert.Equal(2, weekly.WeeksInterval);
+
+        var monthly = Assert.IsType<MonthlyTrigger>(scheduler.CreateTrigger(new ScheduleData
+        {
+            ScheduleType = ScheduleType.Monthly, StartDateTime = Start, MonthlyDay = 15
+        }));
+        Assert.Equal(new[] { 15 }, monthly.DaysOfMonth);
+    }
+
+    [Fact]
+    public void BackupOptions_ParseTheStartTime_AndKeepTheEndDateAsSet()
+    {
+        var draft = new CreateBackupJobDraft();
+        var options = new BackupOptionsStepViewModel(draft);
+
+        options.SelectedStartTimeText = "02:45 PM";
+        options.SelectedStartTimeText = "quarter past";
+        Assert.Equal(new TimeSpan(14, 45, 0), options.StartTime);
+        Assert.Equal("02:45 PM", options.SelectedStartTimeText);
+
+        options.StartDate = Start.Date;
+        options.IsAllDay = true;
+        Assert.Equal(Start.Date.ToString(), draft.StartDate);
+
+        Assert.True(options.HasNoEndDate);
+        options.HasNoEndDate = false;
+        var end = options.EndDate;
+        Assert.Equal(DateTime.Today.AddMonths(1), end);
+        Assert.Equal(end, options.EndDate);
+        Assert.False(options.HasNoEndDate);
+    }
+
+    [Fact]
+    public void FolderNode_CheckCascadesDownAndUp_AndStopsAtTheDrive()
+    {
+        var drive = new SelectableFolderNode("Documents") { IsDriveNode = true };
+        var folder = new SelectableFolderNode("Reports", "f1", true) { Parent = drive };
+        var first = new SelectableFolderNode("a.docx", "i1", false) { Parent = folder };
+        var second = new SelectableFolderNode("b.docx", "i2", false) { Parent = folder };
+        drive.Children.Add(folder);
+        folder.Children.Add(first);
+        folder.Children.Add(second);
+
+        folder.IsChecked = true;
+        Assert.True(first.IsChecked && second.IsChecked);
+        Assert.False(drive.IsChecked);
+
+        first.IsChecked = false;
+        Assert.False(folder.IsChecked);
+        Assert.True(second.IsChecked);
+
+        first.IsChecked = true;
+        Assert.True(folder.IsChecked);
+        Assert.False(drive.IsChecked);
+    }
+
+    [Fact]
+    public void DraftClone_SharesNoList()
+    {
+        var draft = new CreateBackupJobDraft { JobName = "Finance" };
+        draft.SelectedPaths.Add("u1/mailFolders/f1");
+        draft.OutputFormats.Remove(OutputFormatType.OriginalFiles);
+
+        var clone = draft.Clone();
+        clone.SelectedPaths.Add("u1/mailFolders/f2");
+        clone.OutputFormats.Add(OutputFormatType.Zip);
+
+        Assert.Equal("Finance", clone.JobName);
+        Assert.Equal(new[] { "u1/mailFolders/f1" }, draft.SelectedPaths);
+        Assert.Equal(new[] { OutputFormatType.Pst }, draft.OutputFormats);
+        Assert.Equal(new[] { OutputFormatType.Pst, OutputFormatType.Zip }, clone.OutputFormats);
+    }
+
+    [Fact]
+    public void ReviewRefresh_ShowsTheDraftAsItIsNow()
+    {
+        var draft = new CreateBackupJobDraft();
+        var review = new ReviewCreateStepViewModel(draft);
+
+        draft.JobName = "Legal";
+        draft.EndDate = "20/01/2027";
+        draft.SelectedPaths.Add("site/drive/Contracts");
+        draft.BackupDestinationPath = @"E:\Legal\";
+        review.Refresh();
+
+        Assert.Equal("Legal", review.JobDetails[0].Value);
+        Assert.Equal("20/01/2027", review.BackupOptions.Single(r => r.Label == "End Date:").Value);
+        Assert.Equal(new[] { "site/drive/Contracts" }, review.SamplePaths);
+        Assert.Equal(@"E:\Legal\", review.BackupDestinationPath);
+    }
+}
