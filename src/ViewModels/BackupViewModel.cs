@@ -289,9 +289,9 @@ namespace Solrevo.Office365Backup.ViewModels
 
                 if (task != null)
                 {
-                    // The job's scheduler folder, named after its id, is deleted through the found
-                    // task's folder. With exceptionOnNotExists set, a missing folder throws.
-                    task.Folder.DeleteFolder(Jobid, exceptionOnNotExists: true);
+                    // The job's task, registered under its id, is deleted from the folder it was
+                    // found in.
+                    task.Folder.DeleteTask(Jobid, exceptionOnNotExists: true);
                 }
             }
             Intlization();
