@@ -14,18 +14,12 @@ public class SessionInfo
 }
 
 /// <summary>
-/// One file a session handled, written by the backend. Sizes are byte counts written as text.
+/// One file a session handled: its last progress, written by the backend.
 /// </summary>
-public class MigrationHistory
+public class MigrationHistory : FileProgressStatus
 {
     public string JobId { get; set; }
     public string UserId { get; set; }
-    public string FileName { get; set; }
-    public string SourcePath { get; set; }
-    public string DestinationPath { get; set; }
-    public string FileSize { get; set; }
-    public string UploadedBytes { get; set; }
-    public string Status { get; set; }
     public string Remark { get; set; }
 }
 
