@@ -47,6 +47,19 @@ public class CredentialXmlRepository
         XmlStore.Save(historyFile, all);
     }
 
+    /// <summary>
+    /// Removes the account of the same domain from the accounts in use and from the history.
+    /// </summary>
+    public void Remove(Credential credential)
+    {
+        var all = ReadAll();
+        all.RemoveAll(x => SameDomain(x, credential));
+        XmlStore.Save(activeFile, all);
+        var history = ReadAllHistroy();
+        history.RemoveAll(x => SameDomain(x, credential));
+        XmlStore.Save(historyFile, history);
+    }
+
     private static bool SameDomain(Credential a, Credential b) =>
         string.Equals(a.Domain, b.Domain, StringComparison.OrdinalIgnoreCase);
 }

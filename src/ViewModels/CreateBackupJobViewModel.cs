@@ -143,31 +143,26 @@ namespace Solrevo.Office365Backup.ViewModels
                 try
                 {
 
-                    // The constructor fills the account list the same way ReadAccount does. Each
-                    // stored credential overwrites SourceCredential, so the last one read stays
-                    // active while the first one in the list is marked selected.
+                    // The constructor fills the account list the same way ReadAccount does. The
+                    // first stored credential (the active one) is the one in use and the one
+                    // marked selected.
                     var repo = new CredentialXmlRepository(EnumDomainRole.Source);                    
                     var credential = repo.ReadAll();
                     if (credential != null && credential.Count > 0)
                     {  
                         foreach (var credentials in credential)
                         {
-                            if (CJobConfig.jobDetails == null)
-                            {
-                                CJobConfig.jobDetails = new Job();
-                            }
-                            CJobConfig.jobDetails.SourceCredential = new Credential()
-                            {
-                                TenantId = credentials.TenantId,
-                                ClientId = credentials.ClientId,
-                                ClientSecret = credentials.ClientSecret
-                            };
-                            DomainAccount = credentials.Domain;
                             // Stored accounts are listed with "0" placeholders for the id and
                             // secret fields, and the timestamp is the load time. Only SaveAccount
                             // adds entries that carry the real values.
                             Accounts.Add(new TenantAccountOption(credentials.Domain,"0","0","0", "0", DateTime.Now.ToString("dd MMM yyyy hh:mm tt"), false));
                         }
+                        if (CJobConfig.jobDetails == null)
+                        {
+                            CJobConfig.jobDetails = new Job();
+                        }
+                        CJobConfig.jobDetails.SourceCredential = credential[0];
+                        DomainAccount = credential[0].Domain;
                         // This is reached only when at least one credential was read, so index 0
                         // exists here.
                         Accounts[0].IsSelected = true;
@@ -228,19 +223,14 @@ namespace Solrevo.Office365Backup.ViewModels
                 {
                     foreach (var credentials in credential)
                     {
-                        if (CJobConfig.jobDetails == null)
-                        {
-                            CJobConfig.jobDetails = new Job();
-                        }
-                        CJobConfig.jobDetails.SourceCredential = new Credential()
-                        {
-                            TenantId = credentials.TenantId,
-                            ClientId = credentials.ClientId,
-                            ClientSecret = credentials.ClientSecret
-                        };
-                        DomainAccount = credentials.Domain;
                         Accounts.Add(new TenantAccountOption(credentials.Domain, "0", "0", "0", "0", DateTime.Now.ToString("dd MMM yyyy hh:mm tt"), false));
                     }
+                    if (CJobConfig.jobDetails == null)
+                    {
+                        CJobConfig.jobDetails = new Job();
+                    }
+                    CJobConfig.jobDetails.SourceCredential = credential[0];
+                    DomainAccount = credential[0].Domain;
                     Accounts[0].IsSelected = true;
                 }
             }
@@ -624,20 +614,22 @@ namespace Solrevo.Office365Backup.ViewModels
                     if (string.IsNullOrEmpty(ex) && !string.IsNullOrEmpty(Domain))
                     {
                         credential.Domain = Domain;
-                        CJobConfig.jobDetails.SourceCredential = credential;
+                        UseAccount(credential);
                         repo.WriteActive(credential);
                         repo.WriteHistory(credential);
                     }
                         // The account is still added to the list, selected, and the popup still
                         // closes even if the domain lookup failed. In that case the list shows
-                        // whatever Domain returned.
+                        // whatever Domain returned. A domain already listed is selected, not added
+                        // again.
                         if (Accounts!=null)
                         {
                             foreach (var acc in Accounts)
                             {
-                                acc.IsSelected = false;
+                                acc.IsSelected = acc.Tenant == Domain;
                             }
-                            Accounts.Add(new TenantAccountOption(Domain, ClientId, ClientSecret, TenantId, Domain, DateTime.Now.ToString("dd MMM yyyy hh:mm tt"), true));
+                            if (!checkAccount(Domain))
+                                Accounts.Add(new TenantAccountOption(Domain, ClientId, ClientSecret, TenantId, Domain, DateTime.Now.ToString("dd MMM yyyy hh:mm tt"), true));
                         }
                        
                         // The fields are cleared after saving so the secret does not stay in the
@@ -680,10 +672,7 @@ namespace Solrevo.Office365Backup.ViewModels
                     repos.WriteActive(selectedCredential);
 
                     // Update Job Config
-                    if (CJobConfig.jobDetails == null)
-                        CJobConfig.jobDetails = new Job();
-
-                    CJobConfig.jobDetails.SourceCredential = selectedCredential;
+                    UseAccount(selectedCredential);
                 }
             }
             catch (Exception ex)
@@ -704,22 +693,47 @@ namespace Solrevo.Office365Backup.ViewModels
 
                 var currentCredentials = new Credential();
                 currentCredentials.Domain = accountToRemove.Tenant;
-                // 2️⃣ Remove from history storage
-                var credentials = repo.ReadAllHistroy();
-                // The matching credential is removed only from the list just read. Nothing shown
-                // here writes that list back to storage.
-                var credentialToRemove = credentials
-                    .FirstOrDefault(x => x.Domain.Equals(accountToRemove.Tenant, StringComparison.OrdinalIgnoreCase));
+                // 2️⃣ Remove from the saved accounts and the history storage
+                repo.Remove(currentCredentials);
 
-                if (credentialToRemove != null)
+                // A removed account in use gives way to the account the next start would use,
+                // the first one still saved.
+                if (string.Equals(DomainAccount, accountToRemove.Tenant, StringComparison.OrdinalIgnoreCase))
                 {
-                    credentials.Remove(credentialToRemove);
+                    var next = repo.ReadAll().FirstOrDefault();
+                    UseAccount(next);
+                    foreach (var acc in Accounts)
+                    {
+                        acc.IsSelected = acc.Tenant == next?.Domain;
+                    }
                 }
             }
             catch (Exception ex)
             {
                 System.Windows.MessageBox.Show(ex.ToString());
             }
+        }
+        /// <summary>
+        /// Makes the credential the one in use. When the tenant changes, the previous tenant's
+        /// picks and loaded data are dropped, so the steps load the new tenant's data.
+        /// </summary>
+        private void UseAccount(Credential credential)
+        {
+            if (CJobConfig.jobDetails == null)
+                CJobConfig.jobDetails = new Job();
+            if (!string.Equals(DomainAccount, credential?.Domain, StringComparison.OrdinalIgnoreCase))
+            {
+                CJobConfig.jobDetails.MailBoxUsersList = null;
+                CJobConfig.jobDetails.OneDriveUsersList = null;
+                CJobConfig.jobDetails.SitesList = null;
+                CJobConfig.jobDetails.isMailBoxSelected = false;
+                CJobConfig.jobDetails.isOneDriveSelected = false;
+                CJobConfig.jobDetails.isSitesSelected = false;
+                SharePointDataSelection.reset();
+                Microsoft365DataSelection.reset();
+            }
+            CJobConfig.jobDetails.SourceCredential = credential;
+            DomainAccount = credential?.Domain;
         }
         /// <summary>
         /// Returns true when a listed account's Tenant equals Domain exactly, case sensitive.

@@ -69,7 +69,7 @@ public class LocalOprationsTests
     }
 
     [Fact]
-    public void Credentials_KeepTheActiveOneFirst_AndReplaceHistoryOfTheSameDomain()
+    public void Credentials_KeepTheActiveOneFirst_ReplaceHistoryOfTheSameDomain_AndRemoveByDomain()
     {
         var repo = new CredentialXmlRepository(EnumDomainRole.Source);
         Assert.Empty(repo.ReadAll());
@@ -84,6 +84,10 @@ public class LocalOprationsTests
         repo.WriteHistory(new Credential { Domain = "fabrikam.com", ClientSecret = "other" });
         repo.WriteHistory(new Credential { Domain = "Contoso.com", ClientSecret = "new" });
         Assert.Equal(new[] { "new", "other" }, repo.ReadAllHistroy().Select(c => c.ClientSecret));
+
+        new CredentialXmlRepository(EnumDomainRole.Source).Remove(new Credential { Domain = "CONTOSO.COM" });
+        Assert.Equal("t2", Assert.Single(repo.ReadAll()).TenantId);
+        Assert.Equal("other", Assert.Single(repo.ReadAllHistroy()).ClientSecret);
     }
 
     [Fact]
