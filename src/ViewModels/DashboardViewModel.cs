@@ -48,26 +48,8 @@ public sealed class DashboardViewModel : ViewModelBase
             new("Storage & Format Settings", "Manage local backup path and default output formats.", "\uE958", Orange, Brush("#FFF4E4"))
         };
 
-        // Recent jobs are fixed sample rows and are not touched by the periodic refresh.
-        RecentJobs = new ObservableCollection<BackupJob>
-        {
-            new("Finance Backup", "Mailbox + OneDrive", "24 users", "Selective", "Incremental", "PST + Original Files",
-             "D:\\Office365Backup\\Finance\\", "Today, 10:30 AM", "Completed", "Run",
-             "\uE715", Blue, Brush("#E7F6EC"), Green),
-
-            new("HR SharePoint Backup", "SharePoint", "8 users", "Selective", "Incremental", "PDF + ZIP",
-             "E:\\O365Backup\\HR\\", "Yesterday", "Failed", "View Log",
-             "S", Teal, Brush("#FDECEC"), Red),
-
-            new("Sales OneDrive Backup", "OneDrive", "16 users", "Complete", "Full", "Original Files",
-             "D:\\Backup\\Sales\\", "Today, 08:15 AM", "Running", "Resume",
-             "\uE753", Blue, Brush("#EAF2FF"), Blue),
-
-            new("Executive Backup", "Mailbox + OneDrive + SharePoint", "5 users", "Complete", "Full", "PST + MSG + ZIP",
-             "D:\\ExecBackup\\", "24 May 2026", "Scheduled", "Edit",
-             "\uE715", Blue, Brush("#F3F4F6"), TextMuted)
-        };
-        // Loads real counts once right away so the tiles do not sit at "0" until the first tick.
+        RecentJobs = new ObservableCollection<BackupJob>();
+        // Loads real counts and recent jobs once right away so they do not wait for the first tick.
         JobdetailFect();
 
         // Refreshes the stats every 5 seconds; the timer is never stopped here, so it keeps this
@@ -121,7 +103,42 @@ public sealed class DashboardViewModel : ViewModelBase
             Stats.Add(new DashboardStat("Failed Jobs", failedJobs.ToString(), "\uE7BA", Red, Brush("#FDECEC")));
             // The fifth tile keeps an empty title and value so the layout stays at five cards.
             Stats.Add(new DashboardStat("", "", "\uE823", Blue, Brush("#EAF2FF")));
+            // Jobs are stored in the order they were created, so the newest come last.
+            RecentJobs.Clear();
+            foreach (var job in Enumerable.Reverse(jobs).Take(4))
+                RecentJobs.Add(RecentJob(job));
         });
+    }
+
+    /// <summary>
+    /// A recent-jobs row from what the stored job holds. The job keeps no output format or last
+    /// run, so those show "N/A", as the Backup Jobs screen shows a missing value.
+    /// </summary>
+    private static BackupJob RecentJob(CommonAPI.Job job)
+    {
+        List<CommonAPI.Items> Selected(bool on, List<CommonAPI.Items> items) =>
+            on && items != null ? items.Where(x => x.isSelected).ToList() : new();
+        var mail = Selected(job.isMailBoxSelected, job.MailBoxUsersList);
+        var drive = Selected(job.isOneDriveSelected, job.OneDriveUsersList);
+        var sites = Selected(job.isSitesSelected, job.SitesList);
+        string source = string.Join(" + ", new[] { ("Mailbox", mail), ("OneDrive", drive), ("SharePoint", sites) }
+            .Where(s => s.Item2.Count > 0).Select(s => s.Item1));
+        // Each user or site has one entry per selected folder or file, all under its own id.
+        string count = sites.Count > 0
+            ? $"{sites.Select(x => x.Id).Distinct().Count()} sites"
+            : $"{mail.Concat(drive).Select(x => x.Id).Distinct().Count()} users";
+        var (back, text) = job.ScheduleStatus switch
+        {
+            "Completed" => (Brush("#E7F6EC"), Green),
+            "Failed" => (Brush("#FDECEC"), Red),
+            "Running" => (Brush("#EAF2FF"), Blue),
+            _ => (Brush("#F3F4F6"), TextMuted)
+        };
+        return new BackupJob(job.Name, source, count,
+            job.MailselectiveBackup || job.OneDriveBackupBool || job.SharePointBool ? "Selective" : "Complete",
+            job.incrementalMigration || job.incrementalOndrive || job.incrementalSharePoint ? "Incremental" : "Full",
+            "N/A", job.DestinationPath, "N/A", job.ScheduleStatus ?? "N/A", "N/A",
+            sites.Count > 0 ? "S" : "\uE715", sites.Count > 0 ? Teal : Blue, back, text);
     }
 
     public string TenantStatus => "Tenant Connected";
