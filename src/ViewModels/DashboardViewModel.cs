@@ -13,6 +13,7 @@ public sealed class DashboardViewModel : ViewModelBase
     private readonly DispatcherTimer _updateTimer;
 
     MonitoringViewModel monitoringView;
+    private string licenseStatus;
 
     public DashboardViewModel(
         Action showCreateBackupJob,
@@ -141,9 +142,26 @@ public sealed class DashboardViewModel : ViewModelBase
             sites.Count > 0 ? "S" : "\uE715", sites.Count > 0 ? Teal : Blue, back, text);
     }
 
-    public string TenantStatus => "Tenant Connected";
+    /// <summary>
+    /// Read from the saved accounts each time the dashboard is shown.
+    /// </summary>
+    public string TenantStatus =>
+        new LocalOprations.CredentialXmlRepository(CommonAPI.EnumDomainRole.Source).ReadAll().Count > 0
+            ? "Tenant Connected"
+            : "No Tenant Connected";
 
-    public string LicenseStatus => "Licensed";
+    /// <summary>
+    /// The shell's licence label; ShellViewModel.licenses() sets it on each licence check.
+    /// </summary>
+    public string LicenseStatus
+    {
+        get => licenseStatus;
+        set
+        {
+            licenseStatus = value;
+            OnPropertyChanged(nameof(LicenseStatus));
+        }
+    }
 
     public string Version => "Version 1.0.0.1";
 

@@ -234,6 +234,7 @@ public sealed class ShellViewModel : ViewModelBase
             Lic = "Professional";
             IsLicence = true;
         }
+        Dashboard.LicenseStatus = Lic;
     }
     public DashboardViewModel Dashboard { get; }
 
