@@ -43,9 +43,9 @@ public sealed class DashboardViewModel : ViewModelBase
 
         Actions = new ObservableCollection<ActionCard>
         {
-            new("Create Backup Job", "Set up a new backup for Mailbox, OneDrive, SharePoint, or multiple users.", "\uE710", Blue, Brush("#EAF2FF")),
-            new("Manage Jobs", "Run, edit, pause, or delete existing backup jobs.", "\uE821", Green, Brush("#E8F7EC")),
-            new("View Reports & Logs", "Check backup history, failed items, and export reports.", "\uE9D9", Purple, Brush("#F0ECFF")),
+            new("Create Backup Job", "Set up a new backup for Mailbox, OneDrive, SharePoint, or multiple users.", "\uE710", Blue, Brush("#EAF2FF"), CreateBackupJobCommand),
+            new("Manage Jobs", "Run, edit, pause, or delete existing backup jobs.", "\uE821", Green, Brush("#E8F7EC"), BackupJobsCommand),
+            new("View Reports & Logs", "Check backup history, failed items, and export reports.", "\uE9D9", Purple, Brush("#F0ECFF"), new RelayCommand(showReportsLogs)),
             new("Storage & Format Settings", "Manage local backup path and default output formats.", "\uE958", Orange, Brush("#FFF4E4"))
         };
 
