@@ -115,7 +115,9 @@ namespace Solrevo.Office365Backup.ViewModels
                         Microsoft365DataSelection.IsSelectiveBackup = isSelective;
 
                     // Only "SharePoint" selects the SharePoint panel. Any other source value falls
-                    // through to the Microsoft 365 panel.
+                    // through to the Microsoft 365 panel. The other source's picks are dropped, so
+                    // only the chosen source is saved.
+                    DropPicks(SelectedBackupSource == "SharePoint", SelectedBackupSource != "SharePoint");
                     if (SelectedBackupSource == "SharePoint")
                     {
                         IsSharePointDataSelectionVisible = true;
@@ -722,18 +724,30 @@ namespace Solrevo.Office365Backup.ViewModels
             if (CJobConfig.jobDetails == null)
                 CJobConfig.jobDetails = new Job();
             if (!string.Equals(DomainAccount, credential?.Domain, StringComparison.OrdinalIgnoreCase))
+                DropPicks(true, true);
+            CJobConfig.jobDetails.SourceCredential = credential;
+            DomainAccount = credential?.Domain;
+        }
+        /// <summary>
+        /// Drops the Microsoft 365 (mailbox, OneDrive) or SharePoint picks from the job and from
+        /// their step, which then loads its data again.
+        /// </summary>
+        private void DropPicks(bool microsoft365, bool sharePoint)
+        {
+            if (microsoft365)
             {
                 CJobConfig.jobDetails.MailBoxUsersList = null;
                 CJobConfig.jobDetails.OneDriveUsersList = null;
-                CJobConfig.jobDetails.SitesList = null;
                 CJobConfig.jobDetails.isMailBoxSelected = false;
                 CJobConfig.jobDetails.isOneDriveSelected = false;
-                CJobConfig.jobDetails.isSitesSelected = false;
-                SharePointDataSelection.reset();
                 Microsoft365DataSelection.reset();
             }
-            CJobConfig.jobDetails.SourceCredential = credential;
-            DomainAccount = credential?.Domain;
+            if (sharePoint)
+            {
+                CJobConfig.jobDetails.SitesList = null;
+                CJobConfig.jobDetails.isSitesSelected = false;
+                SharePointDataSelection.reset();
+            }
         }
         /// <summary>
         /// Returns true when a listed account's Tenant equals Domain exactly, case sensitive.
@@ -947,7 +961,7 @@ namespace Solrevo.Office365Backup.ViewModels
                     int OnedriveCount = CJobConfig.jobDetails.OneDriveUsersList?.Count() ?? 0;
                     if (SelectedBackupType == "Selective")
                     {
-                        Draft.SelectedFolderCount = selectedUserCount.ToString();
+                        Draft.SelectedFolderCount = FolderRows(CJobConfig.jobDetails.SitesList).ToString();
                         int counter = 0;
                         if (CJobConfig.jobDetails.SitesList != null)
                         {
@@ -997,9 +1011,8 @@ namespace Solrevo.Office365Backup.ViewModels
 
                     if (SelectedBackupType == "Selective")
                     {
-                        // SelectedFolderCount uses the raw list counts, before the adjustments
-                        // below change the mailbox and drive counts.
-                        Draft.SelectedFolderCount = (selectedUserCount + MailBoxCount + OnedriveCount).ToString();
+                        // SelectedFolderCount counts the folder and file rows only.
+                        Draft.SelectedFolderCount = (FolderRows(CJobConfig.jobDetails.MailBoxUsersList) + FolderRows(CJobConfig.jobDetails.OneDriveUsersList)).ToString();
 
                         int counter = 0;
                         if (CJobConfig.jobDetails.MailBoxUsersList != null)
@@ -1054,6 +1067,10 @@ namespace Solrevo.Office365Backup.ViewModels
                 
             }
         }
+        /// <summary>
+        /// Rows of folders and files; the whole-user and whole-site rows carry no path.
+        /// </summary>
+        private static int FolderRows(List<Items> list) => list?.Count(x => x.Paths != null && x.Paths != "//") ?? 0;
         /// <summary>
         /// Unknown titles, PST included, fall back to Pst.
         /// </summary>

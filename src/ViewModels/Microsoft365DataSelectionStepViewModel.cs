@@ -62,7 +62,7 @@ namespace Solrevo.Office365Backup.ViewModels
             {
                 return;
             }
-            SaveAllSelectedPathsToJob();
+            RecalculateSelectedFolderPaths();
             logger.WriteLog($"[UI Selection Updated] Folder: {selectedFolder.Title}, Status: {selectedFolder.IsChecked}");
         }
 
@@ -192,9 +192,11 @@ namespace Solrevo.Office365Backup.ViewModels
                 }
 
                 SelectedUsersOrSites = Itemcount.ToString();
+                // The summary names only the services that still have users in the job.
+                SelectedDataSummary = m_job.MailBoxUsersList?.Count > 0 ? "Mailbox" : m_job.OneDriveUsersList?.Count > 0 ? "OneDrive" : null;
                 draft.SelectedFolderCount = Itemcount.ToString();
                 draft.SelectedDataSummary = isMailboxView ? "Mailbox" : "OneDrive";
-                SaveAllSelectedPathsToJob();
+                RecalculateSelectedFolderPaths();
             }
         }
 
@@ -247,7 +249,7 @@ namespace Solrevo.Office365Backup.ViewModels
                         }
                         mailboxNode.IsLoaded = true;
                         mailboxNode.IsLoadingInProgress = false;
-                        SaveAllSelectedPathsToJob();
+                        RecalculateSelectedFolderPaths();
                     }));
                 }
                 catch (Exception ex)
@@ -307,7 +309,7 @@ namespace Solrevo.Office365Backup.ViewModels
                         }
                         calendarNode.IsLoaded = true;
                         calendarNode.IsLoadingInProgress = false;
-                        SaveAllSelectedPathsToJobType();
+                        RecalculateSelectedFolderPaths();
                     }));
                 }
                 catch (Exception ex)
@@ -365,7 +367,7 @@ namespace Solrevo.Office365Backup.ViewModels
                         }
                         contactsNode.IsLoaded = true;
                         contactsNode.IsLoadingInProgress = false;
-                        SaveAllSelectedPathsToJobType();
+                        RecalculateSelectedFolderPaths();
                     }));
                 }
                 catch (Exception ex)
@@ -424,7 +426,7 @@ namespace Solrevo.Office365Backup.ViewModels
                         }
                         tasksNode.IsLoaded = true;
                         tasksNode.IsLoadingInProgress = false;
-                        SaveAllSelectedPathsToJobType();
+                        RecalculateSelectedFolderPaths();
                     }));
                 }
                 catch (Exception ex)
@@ -481,7 +483,7 @@ namespace Solrevo.Office365Backup.ViewModels
                         // IsLoadingInProgress is never set for the OneDrive root, so only IsLoaded
                         // stops a reload.
                         userRootNode.IsLoaded = true;
-                        SaveAllSelectedPathsToJob();
+                        RecalculateSelectedFolderPaths();
                     }));
                 }
                 catch (Exception ex)
@@ -867,16 +869,21 @@ namespace Solrevo.Office365Backup.ViewModels
 
         public void intilization()
         {
-            GetUsers();
+            // Users already loaded keep their ticks, as the job keeps their picks; reset() empties
+            // both for another tenant or job.
+            if (MailList.Count == 0)
+                GetUsers();
         }
 
         /// <summary>
-        /// The tree is always cleared. Users are fetched again only when no mailbox users are
-        /// cached, because both lists are filled together.
+        /// Each tab keeps its own tree, so a tab switch keeps the other tab's picks. Users are
+        /// fetched again only when no mailbox users are cached, because both lists are filled
+        /// together.
         /// </summary>
         public void LoadCurrentViewData()
         {
-            FolderNodes.Clear();
+            (FolderNodes, otherViewNodes) = (otherViewNodes, FolderNodes);
+            OnPropertyChanged(nameof(FolderNodes));
             if (MailList.Count > 0)
             {
                 Application.Current.Dispatcher.Invoke(() => { PopulateUsersBasedOnView(); });
@@ -905,6 +912,7 @@ namespace Solrevo.Office365Backup.ViewModels
                     Application.Current.Dispatcher.Invoke(() =>
                     {
                         FolderNodes.Clear();
+                        otherViewNodes.Clear();
                         Users.Clear();
                         MailList.Clear();
                         OneListUser.Clear();
@@ -925,6 +933,8 @@ namespace Solrevo.Office365Backup.ViewModels
         public void reset()
         {
             FolderNodes.Clear();
+            otherViewNodes.Clear();
+            SelectedDataSummary = null;
             Users.Clear();
             MailList.Clear();
             OneListUser.Clear();
@@ -937,7 +947,6 @@ namespace Solrevo.Office365Backup.ViewModels
             // already be false by the time that async work finishes.
             isLoadingView = true;
             Users.Clear();
-            FolderNodes.Clear();
 
             var currentCollection = ActiveView == "Mailbox" ? MailList : OneListUser;
 
@@ -957,7 +966,7 @@ namespace Solrevo.Office365Backup.ViewModels
                 if (user.IsSelected)
                 {
                     // Already-selected users are replayed so their root nodes and job entries are
-                    // rebuilt after the tree is cleared.
+                    // rebuilt where the tab's tree lacks them.
                     OnUserselection(user.UserId, true, userOption);
                 }
             }
@@ -970,8 +979,8 @@ namespace Solrevo.Office365Backup.ViewModels
         public string ActiveView
         {
             get => activeView;
-            // Setting the same view again does nothing. A real change clears the tree and reloads
-            // users for the new view.
+            // Setting the same view again does nothing. A real change shows the new view's own
+            // tree and reloads users for it.
             set { if (activeView != value) { activeView = value; OnPropertyChanged(nameof(ActiveView)); OnPropertyChanged(nameof(IsMailboxView)); OnPropertyChanged(nameof(IsOneDriveView)); OnPropertyChanged(nameof(ActiveViewLabel)); OnPropertyChanged(nameof(SelectedFolderCount)); OnPropertyChanged(nameof(SelectedPaths)); LoadCurrentViewData(); } }
         }
         public bool IsMailboxView => ActiveView == "Mailbox";
@@ -1191,6 +1200,7 @@ namespace Solrevo.Office365Backup.ViewModels
 
 
         public ObservableCollection<SelectableFolderNodeMail> FolderNodes { get; set; } = new ObservableCollection<SelectableFolderNodeMail>();
+        private ObservableCollection<SelectableFolderNodeMail> otherViewNodes = new ObservableCollection<SelectableFolderNodeMail>();
 
         public ObservableCollection<string> MailboxSelectedPaths { get; set; } = new ObservableCollection<string>();
         public ObservableCollection<string> OneDriveSelectedPaths { get; } = new ObservableCollection<string>();

@@ -126,34 +126,10 @@ namespace Solrevo.Office365Backup.ViewModels
             }
         }
         /// <summary>
-        /// The paths are fixed per site name. Any name other than the two listed, including a null
-        /// SelectedSite, gets the last list.
+        /// What the job holds: the name of each selected site and the path of each selected drive,
+        /// folder or file.
         /// </summary>
-        public ObservableCollection<string> SelectedPaths => SelectedSite?.Name switch
-        {
-            "Project Hub" =>
-            [
-                "Project Hub > Shared Files > Roadmap",
-            "Project Hub > Shared Files > Specs",
-            "Project Hub > Documents > Architecture",
-            "Project Hub > Documents > Releases"
-            ],
-
-            "Finance Site" =>
-            [
-                "Finance Site > Documents > Budgets",
-            "Finance Site > Documents > Invoices",
-            "Finance Site > Reports"
-            ],
-
-            _ =>
-            [
-                "Marketing Site > Documents > Campaign Assets",
-            "Marketing Site > Documents > Brand Guidelines",
-            "Marketing Site > Documents > Proposals",
-            "Marketing Site > Shared Files > Templates"
-            ]
-        };
+        public ObservableCollection<string> SelectedPaths => new(m_objJob?.SitesList?.Select(x => x.Paths ?? x.Name) ?? []);
         private ObservableCollection<SharePointSiteOption> sites = [];
 
         private ObservableCollection<SelectionSummaryRow> summaryRows = [];
@@ -828,16 +804,16 @@ namespace Solrevo.Office365Backup.ViewModels
                 Sites.Count(x => x.IsSelected).ToString(),
                 "\uE8F4"));
 
-            // Counts FolderNodes, not the checked tree in HierarchyNodes, so tree selections do
-            // not change these two rows.
+            // Counts the checked folders of the tree in HierarchyNodes.
+            var checkedFolders = GetAllCheckedNodes(HierarchyNodes).Where(x => x.IsFolder).ToList();
             SummaryRows.Add(new SelectionSummaryRow(
                 "Selected Folders",
-                FolderNodes.Count.ToString(),
+                checkedFolders.Count.ToString(),
                 "\uE8B7"));
 
             SummaryRows.Add(new SelectionSummaryRow(
                 "Root Folders Selected",
-                FolderNodes.Count(x => x.IsChecked).ToString(),
+                checkedFolders.Count(x => !HasCheckedAncestor(x)).ToString(),
                 "\uE8B7"));
         }
 

@@ -119,4 +119,28 @@ public class WizardTests
         Assert.Equal(new[] { "site/drive/Contracts" }, review.SamplePaths);
         Assert.Equal(@"E:\Legal\", review.BackupDestinationPath);
     }
+
+    [Fact]
+    public void SharePointStep_ShowsTheJobsPaths_AndCountsTheCheckedTree()
+    {
+        CJobConfig.jobDetails = new CommonAPI.Job
+        {
+            SitesList = new() { new() { Id = "s1", Name = "Legal" }, new() { Id = "s1", Name = "Docs", driveId = "d1", folderId = "f1", Paths = "s1/d1/Docs" } }
+        };
+        var step = new SharePointDataSelectionStepViewModel();
+        Assert.Equal(new[] { "Legal", "s1/d1/Docs" }, step.SelectedPaths);
+
+        var site = new SelectableFolderNode("https://site") { HideCheckbox = true };
+        var docs = new SelectableFolderNode("Docs", "f1", true) { Parent = site };
+        var sub = new SelectableFolderNode("Sub", "f2", true) { Parent = docs };
+        var file = new SelectableFolderNode("a.docx", "i1", false) { Parent = docs };
+        site.Children.Add(docs);
+        docs.Children.Add(sub);
+        docs.Children.Add(file);
+        docs.IsChecked = true;
+        step.HierarchyNodes.Add(site);
+        step.SelectedSite = null;
+
+        Assert.Equal(new[] { "2", "1" }, step.SummaryRows.Skip(2).Select(r => r.Value));
+    }
 }
