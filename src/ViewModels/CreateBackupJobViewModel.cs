@@ -287,6 +287,8 @@ namespace Solrevo.Office365Backup.ViewModels
                 OnPropertyChanged(nameof(CurrentStepNumber));
                 OnPropertyChanged(nameof(BackButtonText));
                 OnPropertyChanged(nameof(NextButtonText));
+                // The review shows the message as it stands when its step is reached.
+                OnPropertyChanged(nameof(ValidationMessage));
                 RefreshSteps();
             }
         }
@@ -464,7 +466,7 @@ namespace Solrevo.Office365Backup.ViewModels
                     CJobConfig.jobDetails.OneDriveUsersList = null;
                     CJobConfig.jobDetails.MailBoxUsersList = null;
                     CJobConfig.jobDetails.SitesList = null;
-                    CJobConfig.jobDetails.isDriveSelected = false;
+                    CJobConfig.jobDetails.isOneDriveSelected = false;
                     CJobConfig.jobDetails.isMailBoxSelected = false;
                     CJobConfig.jobDetails.isSitesSelected = false;
                     return;
@@ -935,6 +937,13 @@ namespace Solrevo.Office365Backup.ViewModels
                 Draft.EndDate = BackupOptions.HasNoEndDate
                     ? "No end date"
                     : $"{BackupOptions.EndDate}";
+                if (BackupOptions.IsImmediateMode)
+                {
+                    // An immediate job registers no trigger: it runs once, when it is created.
+                    Draft.Schedule = "Immediate";
+                    Draft.ActiveDays = Draft.EndDate = "N/A";
+                    Draft.StartDate = "When the job is created";
+                }
                 Draft.OutputFormat = string.Join(
                     " + ",
                     BackupOptions.MailboxFormats
@@ -952,6 +961,10 @@ namespace Solrevo.Office365Backup.ViewModels
                     Draft.OutputFormats.Add(format);
                 }
                 Draft.BackupDestinationPath = Destination.BackupPath;
+                // Free space of the destination's drive; nothing estimates the backup's size.
+                var drive = DriveInfo.GetDrives().FirstOrDefault(d => string.Equals(d.Name, Path.GetPathRoot(Destination.BackupPath), StringComparison.OrdinalIgnoreCase));
+                Draft.AvailableSpace = drive?.IsReady == true ? $"{drive.AvailableFreeSpace / 1073741824.0:0.#} GB" : "N/A";
+                Draft.EstimatedBackupSize = "N/A";
                 Draft.SelectedPaths.Clear();
                 if (SelectedBackupSource == "SharePoint")
                 {

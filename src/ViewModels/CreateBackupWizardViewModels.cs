@@ -151,8 +151,8 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
         {
             var dateTime = DateTime.Today.Add(startTime);
             // Only the time of day is used. The format is 12-hour, so a 1-hour start shows as
-            // "01:00 AM".
-            return dateTime.ToString("hh:mm tt");
+            // "01:00 AM". It is written in the invariant culture the setter parses.
+            return dateTime.ToString("hh:mm tt", CultureInfo.InvariantCulture);
         }
 
         set
@@ -311,7 +311,7 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
         var scheduleData = new ScheduleData
         {
             StartDateTime = StartDate.Date + StartTime,
-            ExpireDateTime = EndDate,
+            ExpireDateTime = HasNoEndDate ? null : EndDate,
             DaysInterval = int.TryParse(RepeatEveryDays, out var repeatDays) ? repeatDays : 1,
             WeeklyInterval = 1,
             ScheduleType = GetScheduleType()
@@ -696,13 +696,6 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
                 // Set the task description.
                 td.RegistrationInfo.Description = "Solrevo Backup Job";
 
-                // Create a daily trigger.
-                td.Triggers.Add(new DailyTrigger
-                {
-                    DaysInterval = 1,
-                    StartBoundary = DateTime.Today + TimeSpan.FromHours(9), // 9:00AM
-                });
-
                 // Create an action that will execute the backend application when the task runs.
                 string? exePath1 = PathHelper.GetBackendExePath();
 
@@ -740,8 +733,7 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
                 // Apply the determined trigger for the scheduled task
                 if (jobTrigger != null)
                 {
-                    // The chosen trigger is added alongside the fixed daily 09:00 trigger above,
-                    // so the task carries both.
+                    // The chosen trigger is the task's only trigger.
                     td.Triggers.Add(jobTrigger);
                 }
 

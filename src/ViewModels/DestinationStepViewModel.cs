@@ -55,6 +55,7 @@ namespace Solrevo.Office365Backup.ViewModels
                 _isMailboxEnabled = value;
                 OnPropertyChanged(nameof(IsMailboxEnabled));
                 UpdateMailboxFilterString();
+                UpdateMailboxIncremental();
             }
         }
 
@@ -82,8 +83,7 @@ namespace Solrevo.Office365Backup.ViewModels
         public void UpdateOneDrive()
         {
             // The incremental flag is stored as true only while the service itself is enabled;
-            // toggling the service alone does not call this, so the stored flag keeps its last
-            // computed value.
+            // toggling either box calls this, so both orders store the same flag.
             if (IsOneDriveEnabled == true && IsOnedriveIncremkental == true)
             {
                 CJobConfig.jobDetails.incrementalOndrive = true;
@@ -163,6 +163,7 @@ namespace Solrevo.Office365Backup.ViewModels
                 _isOneDriveEnabled = value;
                 OnPropertyChanged(nameof(IsOneDriveEnabled));
                 UpdateOneDriveFilterString();
+                UpdateOneDrive();
             }
         }
 
@@ -198,6 +199,7 @@ namespace Solrevo.Office365Backup.ViewModels
                 _isSharePointEnabled = value;
                 OnPropertyChanged(nameof(IsSharePointEnabled));
                 UpdateSharePointFilterString();
+                UpdateSharePoint();
             }
         }
 
@@ -230,8 +232,8 @@ namespace Solrevo.Office365Backup.ViewModels
             if (IsMailboxEnabled)
             {
                 // Example: 3 March to 9 April 2025 gives "03-03-2025 to 09-04-2025"; the format is
-                // day first regardless of culture.
-                maildatefilter = $"{FilterStartDate:dd-MM-yyyy} to {FilterEndDate:dd-MM-yyyy}";
+                // day first, in the Gregorian calendar, regardless of culture.
+                maildatefilter = FormattableString.Invariant($"{FilterStartDate:dd-MM-yyyy} to {FilterEndDate:dd-MM-yyyy}");
                 CJobConfig.jobDetails.dateFilterMail = maildatefilter;
             }
             else
@@ -248,7 +250,7 @@ namespace Solrevo.Office365Backup.ViewModels
         {
             if (IsOneDriveEnabled)
             {
-                ondrivedateflter = $"{OneDriveStartDate:dd-MM-yyyy} to {OneDriveEndDate:dd-MM-yyyy}";
+                ondrivedateflter = FormattableString.Invariant($"{OneDriveStartDate:dd-MM-yyyy} to {OneDriveEndDate:dd-MM-yyyy}");
                 CJobConfig.jobDetails.dateFilterOneDrive = ondrivedateflter;
             }
             else
@@ -263,7 +265,7 @@ namespace Solrevo.Office365Backup.ViewModels
         {
             if (IsSharePointEnabled)
             {
-                sharepointdatefilter = $"{SharePointStartDate:dd-MM-yyyy} to {SharePointEndDate:dd-MM-yyyy}";
+                sharepointdatefilter = FormattableString.Invariant($"{SharePointStartDate:dd-MM-yyyy} to {SharePointEndDate:dd-MM-yyyy}");
                 CJobConfig.jobDetails.dateFilterSharepoint = sharepointdatefilter;
             }
             else
@@ -285,8 +287,8 @@ namespace Solrevo.Office365Backup.ViewModels
             UpdateSharePointFilterString();
         }
         /// <summary>
-        /// Date ranges and incremental flags are not reset; turning services off writes null
-        /// filters to the job config through the setters.
+        /// Date ranges and incremental boxes are not reset; turning services off writes null
+        /// filters and cleared incremental flags to the job config through the setters.
         /// </summary>
         public void Reset()
         {

@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Reflection;
 using Microsoft.Win32.TaskScheduler;
 using Solrevo.Office365Backup.Models;
 using Solrevo.Office365Backup.ViewModels;
@@ -44,6 +46,7 @@ public class WizardTests
         var draft = new CreateBackupJobDraft();
         var options = new BackupOptionsStepViewModel(draft);
 
+        CultureInfo.CurrentCulture = new CultureInfo("ja-JP");
         options.SelectedStartTimeText = "02:45 PM";
         options.SelectedStartTimeText = "quarter past";
         Assert.Equal(new TimeSpan(14, 45, 0), options.StartTime);
@@ -59,6 +62,29 @@ public class WizardTests
         Assert.Equal(DateTime.Today.AddMonths(1), end);
         Assert.Equal(end, options.EndDate);
         Assert.False(options.HasNoEndDate);
+
+        options.HasNoEndDate = true;
+        options.EndDate = end;
+        var schedule = (ScheduleData)typeof(BackupOptionsStepViewModel)
+            .GetMethod("BuildScheduleData", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(options, null)!;
+        Assert.Null(schedule.ExpireDateTime);
+    }
+
+    [Fact]
+    public void Destination_SavesTheIncrementalFlagsInEitherOrder_AndGregorianDateFilters()
+    {
+        CJobConfig.jobDetails = new CommonAPI.Job();
+        var destination = new DestinationStepViewModel();
+        destination.IsMailIncremtal = true;
+        destination.IsMailboxEnabled = true;
+        destination.IsOneDriveEnabled = true;
+        destination.IsOnedriveIncremkental = true;
+        Assert.True(CJobConfig.jobDetails.incrementalMigration && CJobConfig.jobDetails.incrementalOndrive);
+
+        CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+        destination.IsSharePointEnabled = true;
+        var day = destination.SharePointStartDate;
+        Assert.Equal($"{day.Day:00}-{day.Month:00}-{day.Year} to {day.Day:00}-{day.Month:00}-{day.Year}", CJobConfig.jobDetails.dateFilterSharepoint);
     }
 
     [Fact]
