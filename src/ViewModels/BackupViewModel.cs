@@ -326,6 +326,8 @@ namespace Solrevo.Office365Backup.ViewModels
 
                     if (task != null)
                     {
+                        // Running is written before task.Run, as the detail's Start does.
+                        new LocalOprations.XmlExecutionStatusService().Update(targetJobId, new CommonAPI.ExecutionStatus { JobId = targetJobId, Status = CommonAPI.StatusEnum.Running });
                         task.Run();
                     }
                 }
