@@ -788,10 +788,10 @@ namespace Solrevo.Office365Backup.ViewModels
                     // 1. Handle dynamic display override for idle system downs
                     if (StatusC == TaskState.Ready || StatusC == TaskState.Disabled)
                     {
-                        // While the scheduler task is idle or disabled, any item not Done or Skip
-                        // is shown as Stopped. This change is made on the loaded item object
+                        // While the scheduler task is idle or disabled, any item not Done, Skip or
+                        // Fail is shown as Stopped. This change is made on the loaded item object
                         // itself.
-                        if (jobName.Status != CommonAPI.StatusEnum.Done && jobName.Status != CommonAPI.StatusEnum.Skip)
+                        if (jobName.Status != CommonAPI.StatusEnum.Done && jobName.Status != CommonAPI.StatusEnum.Skip && jobName.Status != CommonAPI.StatusEnum.Fail)
                             jobName.Status = CommonAPI.StatusEnum.Stopped;
                     }
 
@@ -821,9 +821,6 @@ namespace Solrevo.Office365Backup.ViewModels
                     {
                         // If at least one value has failed, everyone else overrides to Pending as requested
                         statusforclass = CommonAPI.StatusEnum.Running;
-
-                        // Sync visual blocks to show as Loading like the top bar
-                        IsJobRunning = true;
                     }
                     // Cleared on every pass through the loop, so backitemAv holds only the summary
                     // from the last item.
