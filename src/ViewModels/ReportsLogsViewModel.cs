@@ -248,12 +248,12 @@ public sealed class ReportsLogsViewModel : ViewModelBase
         if (job == null) return;
         var sessionService = new XmlSessionService(job.jobid);
         var sessions = sessionService.GetAllSessions();
-        if (sessions == null) return;
         var matchedService = "";
-        // Both lists are cleared only after sessions load; a null result leaves the previous rows
-        // shown.
+        // Both lists are cleared first, so a job that never ran shows none of the previous job's
+        // rows.
         Sessions.Clear();
         this.History.Clear();
+        if (sessions == null) return;
         using var ts = new TaskService();
         // The scheduled task is looked up by job id; with no task, matchedService stays empty, so
         // a stored "Running" session is shown as "Stopped".
