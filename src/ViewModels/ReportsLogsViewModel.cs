@@ -230,8 +230,7 @@ public sealed class ReportsLogsViewModel : ViewModelBase
         var mgr = new XmlUserMappingService();
         var items = mgr.Read(jobid);
         if (items == null) return;
-        // Adds one row per user mapping for each session, so three sessions and two mappings give
-        // six rows.
+        // Adds one row per user mapping, under the given session.
         foreach (var userMapping in items)
         {
             History.Add(new ReportHistoryItemUser
@@ -302,8 +301,10 @@ public sealed class ReportsLogsViewModel : ViewModelBase
                 startTime = startTimeString,
                 endtime = endTimeString
             });
-            ShowJobHistory(job.jobid, session.SessionId);
         }
+        // The items carry the job's current statuses, so they are shown once, under the latest session.
+        if (sessions.Count > 0)
+            ShowJobHistory(job.jobid, sessions.MaxBy(s => s.StartTime).SessionId);
 
     }
   
