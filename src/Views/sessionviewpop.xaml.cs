@@ -40,23 +40,24 @@ namespace Solrevo.Office365Backup.Views
 
             if (saveFileDialog.ShowDialog() == true)
             {
-                // Every field is wrapped in quotes, but embedded quotes are left unescaped. Nine
-                // columns in the same order as the header.
+                // Every field is wrapped in quotes, and embedded quotes are doubled. Nine columns
+                // in the same order as the header.
+                Func<string, string> q = v => v?.Replace("\"", "\"\"");
                 StringBuilder csv = new StringBuilder();
                 csv.AppendLine("JobId,UserId,Source Path,Destination Path,File Name,Status,Uploaded File,Total File Size,Remark");
 
                 foreach (var item in SessionItems)
                 {
                     csv.AppendLine(
-                        $"\"{item.JobId}\"," +
-                        $"\"{item.UserId}\"," +
-                        $"\"{item.SourcePath}\"," +
-                        $"\"{item.DestinationPath}\"," +
-                        $"\"{item.FileName}\"," +
-                        $"\"{item.Status}\"," +
-                        $"\"{item.UploadedBytes}\"," +
-                        $"\"{item.FileSize}\"," +
-                        $"\"{item.Remark}\""
+                        $"\"{q(item.JobId)}\"," +
+                        $"\"{q(item.UserId)}\"," +
+                        $"\"{q(item.SourcePath)}\"," +
+                        $"\"{q(item.DestinationPath)}\"," +
+                        $"\"{q(item.FileName)}\"," +
+                        $"\"{q(item.Status)}\"," +
+                        $"\"{q(item.UploadedBytes)}\"," +
+                        $"\"{q(item.FileSize)}\"," +
+                        $"\"{q(item.Remark)}\""
                     );
                 }
 
@@ -80,11 +81,10 @@ namespace Solrevo.Office365Backup.Views
 
             foreach (var log in logs)
             {
-                // UserId is not copied from the log, so the UserId column of the CSV export stays
-                // empty for these rows.
                 SessionItems.Add(new ItemDetail
                 {
                     JobId = log.JobId,
+                    UserId = log.UserId,
                     FileName = log.FileName,
                     SourcePath = log.SourcePath,
                     DestinationPath = log.DestinationPath,
