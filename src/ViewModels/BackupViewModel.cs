@@ -466,11 +466,10 @@ namespace Solrevo.Office365Backup.ViewModels
     {
         private string jobId;
         /// <summary>
-        /// The paused flag is static, so it is shared by every detail view and survives navigating
-        /// away and back. A new instance starts with IsJobRunning set to the opposite of whatever
-        /// the last view left.
+        /// The paused jobs are static, so a job's pause survives navigating away and back. A new
+        /// instance starts with IsJobRunning set to the opposite of its own job's pause.
         /// </summary>
-        private static bool _isPaused;
+        private static readonly HashSet<string> _pausedJobs = new HashSet<string>();
         private bool _isJobRunning;
         private bool _isJobStop;
 
@@ -496,10 +495,10 @@ namespace Solrevo.Office365Backup.ViewModels
         }        // Pause/Resume state
         public bool IsPaused
         {
-            get => _isPaused;
+            get => _pausedJobs.Contains(jobId);
             set
             {
-                _isPaused = value;
+                if (value) _pausedJobs.Add(jobId); else _pausedJobs.Remove(jobId);
                 OnPropertyChanged(nameof(IsPaused));
                 OnPropertyChanged(nameof(PauseButtonText));
             }
