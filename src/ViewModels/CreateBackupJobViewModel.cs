@@ -214,8 +214,9 @@ namespace Solrevo.Office365Backup.ViewModels
         public void ReadAccount()
         {
             // Accounts is replaced, not cleared, so views bound to the old collection depend on a
-            // change notice for Accounts. No such notice is raised here.
+            // change notice for Accounts, raised here.
             Accounts = new ObservableCollection<TenantAccountOption>();
+            OnPropertyChanged(nameof(Accounts));
             try
             {
                 var repo = new CredentialXmlRepository(EnumDomainRole.Source);
@@ -432,7 +433,7 @@ namespace Solrevo.Office365Backup.ViewModels
         public ICommand GoToBackupJobsCommand { get; }
         /// <summary>
         /// This is async void, so exceptions after an await are caught only by this try. They are
-        /// swallowed, leaving the wizard on its current step.
+        /// shown, and the wizard stays on its current step.
         /// </summary>
         private async void NextStep()
         {
@@ -443,6 +444,13 @@ namespace Solrevo.Office365Backup.ViewModels
                 // still reads this job's choices.
                 if (CurrentStepNumber == 5)
                 {
+                    // Nothing is saved or registered while a validation rule fails; the review
+                    // shows why.
+                    if (ValidationMessage != null)
+                    {
+                        OnPropertyChanged(nameof(ValidationMessage));
+                        return;
+                    }
                     BackupOptions.triger();
                     CreateJob();
                     // isJobCreated is cleared right after CreateJob so that the next pass through
@@ -505,14 +513,18 @@ namespace Solrevo.Office365Backup.ViewModels
                     {
                         LoadingWindow loading = new LoadingWindow();
                         loading.Show();
-
-                        await Task.Run(async () =>
+                        try
                         {
-                            await SharePointDataSelection.Initialize();
-                            Microsoft365DataSelection.intilization();
-                        });
-
-                        loading.Close();
+                            await Task.Run(async () =>
+                            {
+                                await SharePointDataSelection.Initialize();
+                                Microsoft365DataSelection.intilization();
+                            });
+                        }
+                        finally
+                        {
+                            loading.Close();
+                        }
                     }
                     // The job name and account checks apply to every step below 5, not only step
                     // 1. An empty name or account list blocks every forward move.
@@ -547,7 +559,7 @@ namespace Solrevo.Office365Backup.ViewModels
             }
             catch(Exception ex)
             {
-                
+                System.Windows.MessageBox.Show(ex.ToString());
             }
         }
         private void verification()
@@ -567,6 +579,7 @@ namespace Solrevo.Office365Backup.ViewModels
                 // Verification only tests whether a token can be obtained. It does not store
                 // anything.
                 string AzureToken = tokkenHandler.GetToken(ref ex);
+                IsConnectionVerified = !string.IsNullOrEmpty(AzureToken);
                 if (string.IsNullOrEmpty(AzureToken) || AzureToken == "")
                 {
                     System.Windows.MessageBox.Show("You are not verifed");
@@ -622,10 +635,14 @@ namespace Solrevo.Office365Backup.ViewModels
                         repo.WriteActive(credential);
                         repo.WriteHistory(credential);
                     }
-                        // The account is still added to the list, selected, and the popup still
-                        // closes even if the domain lookup failed. In that case the list shows
-                        // whatever Domain returned. A domain already listed is selected, not added
-                        // again.
+                    else
+                    {
+                        // Nothing was saved: the popup stays open and says why.
+                        System.Windows.MessageBox.Show("The tenant's domain could not be read. " + ex);
+                        return;
+                    }
+                        // The saved account is added to the list and selected. A domain already
+                        // listed is selected, not added again.
                         if (Accounts!=null)
                         {
                             foreach (var acc in Accounts)
@@ -645,6 +662,10 @@ namespace Solrevo.Office365Backup.ViewModels
                         IsAccountPopupVisible = false;
 
 
+                }
+                else
+                {
+                    System.Windows.MessageBox.Show(ex);
                 }
                
             }
@@ -889,10 +910,7 @@ namespace Solrevo.Office365Backup.ViewModels
                 var path = CJobConfig.jobDetails.DestinationPath;
                 CJobConfig.jobDetails.Id = guid.ToString();    
                 Draft.AccountName = DomainAccount;
-                // Only the date part of the start date is used: ToString is split at the first
-                // space. For example, "05/03/2025 00:00:00" becomes "05/03/2025". This is culture
-                // dependent.
-                Draft.BackupSource = BackupOptions.StartDate.ToString().Split(' ')[0];
+                Draft.BackupSource = SelectedBackupSource;
                 Draft.SourceType = SelectedBackupSource == "SharePoint"
                     ? BackupSourceType.SharePoint
                     : BackupSourceType.Microsoft365;
@@ -994,12 +1012,8 @@ namespace Solrevo.Office365Backup.ViewModels
                             {
                                 selectedUserCount = counter;
                             }
-
-                            // In the Selective branch the total is set only when a site list
-                            // exists. Otherwise the previous value is kept.
-                            Draft.SelectedUsersOrSites = (selectedUserCount + MailBoxCount + OnedriveCount).ToString();
                         }
-                       
+                        Draft.SelectedUsersOrSites = (selectedUserCount + MailBoxCount + OnedriveCount).ToString();
                     }
                     else
                     {

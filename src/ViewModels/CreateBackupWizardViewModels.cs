@@ -191,7 +191,8 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
         set
         {
             isAllDay = value;
-            draft.ActiveDays = "all";
+            if (isAllDay)
+                draft.ActiveDays = "all";
             OnPropertyChanged(nameof(IsAllDay));
         }
     }
@@ -376,7 +377,7 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
 
     /// <summary>
     /// Everything runs inside one outer catch. If a step fails, files written by earlier steps stay
-    /// written and later steps are skipped.
+    /// written, later steps are skipped and the error goes on to the caller.
     /// </summary>
     private void CreateJob(Trigger? jobTrigger = null, TimeSpan? maxTime = null)
     {
@@ -587,7 +588,8 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
                 new XmlUserMappingService().Write(m_objMainJob.Id, MailboxItems);
                 new XmlUserSelectiveMapping().Write(m_objMainJob.Id, MailboxSelectiveItems);
             }
-            if (!CJobConfig.jobDetails.OneDriveBackupBool)
+            // The OneDrive selective file also holds the selective site items.
+            if (!CJobConfig.jobDetails.OneDriveBackupBool && !CJobConfig.jobDetails.SharePointBool)
             {
                 new XmlUserMappingService().Write(m_objMainJob.Id, MailboxItems);
 
@@ -604,7 +606,6 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
 
             if (IsImmediateMode)
             {
-                MessageBox.Show("Backup will run immediately.");
                 try
 
                 {
@@ -655,6 +656,7 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
                         // The task has no trigger, so it runs only when started here or by hand.
                         // It stays registered after this run.
                         task.Run();
+                        MessageBox.Show("Backup will run immediately.");
 
                     }
 
@@ -663,7 +665,7 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
                 catch (Exception ex)
 
                 {
-
+                    throw;
                 }
             }
             else
@@ -679,7 +681,7 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
         catch (Exception ex)
 
         {
-
+            throw;
         }
 
     }
@@ -745,6 +747,7 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
         }
         catch (Exception ex)
         {
+            throw;
         }
     }
 

@@ -53,6 +53,8 @@ public class WizardTests
         Assert.Equal("02:45 PM", options.SelectedStartTimeText);
 
         options.StartDate = Start.Date;
+        options.IsAllDay = false;
+        Assert.NotEqual("all", draft.ActiveDays);
         options.IsAllDay = true;
         Assert.Equal(Start.Date.ToString(), draft.StartDate);
 
