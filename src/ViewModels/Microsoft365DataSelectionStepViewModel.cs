@@ -216,6 +216,8 @@ namespace Solrevo.Office365Backup.ViewModels
                     var mailOps = new MailOperations(TokenHandler, logger, CExeHandler);
                     string folderCheck = string.Empty;
                     var items = mailOps.GetMailFolders(ref folderCheck, userId);
+                    // A failed fetch is reported below, and the node can be expanded again.
+                    if (items == null) throw new InvalidOperationException(folderCheck);
 
                     List<SelectableFolderNodeMail> tempNodes = new List<SelectableFolderNodeMail>();
                     if (items != null)
@@ -259,6 +261,7 @@ namespace Solrevo.Office365Backup.ViewModels
                     {
                         mailboxNode.Children.Clear();
                         mailboxNode.IsLoadingInProgress = false;
+                        MessageBox.Show("Mailbox Dynamic Fetch Error: " + ex.Message);
                     }));
                 }
             });
@@ -286,9 +289,9 @@ namespace Solrevo.Office365Backup.ViewModels
                     {
                         tempNodes.AddRange(items.Select(item =>
                         {
-                            // Here hasChildren is true for every calendar whenever the list is
-                            // non-empty. It does not come from each item.
-                            bool hasChildren = items.Count > 0;
+                            // Calendars have no child calendars, so they are leaves, like task
+                            // lists, and SubfolderFetch is never attached to them.
+                            bool hasChildren = false;
                             var node = new SelectableFolderNodeMail(item.DisplayName, "", false, hasChildren, item.Id, userId, CommonAPI.Type.calender, calendarNode);
                             if (hasChildren)
                             {
@@ -384,9 +387,10 @@ namespace Solrevo.Office365Backup.ViewModels
 
         private async void OnTasksNodeClicked(bool isExpanded, bool isLoaded, bool isFolder, string folderId, SelectableFolderNodeMail tasksNode)
         {
-            // Unlike the other category handlers, this one has no loaded or in-progress guard, so
-            // every expand fetches again.
-            if (!isExpanded) return;
+            // As in the other category handlers, a loaded list is not fetched again, so its ticks
+            // stay.
+            if (!isExpanded || tasksNode.IsLoaded || tasksNode.IsLoadingInProgress) return;
+            tasksNode.IsLoadingInProgress = true;
 
             string userId = tasksNode.RootUserId;
             await Task.Run(() =>
@@ -690,6 +694,8 @@ namespace Solrevo.Office365Backup.ViewModels
         private void ProcessNodeRecursiveType(SelectableFolderNodeMail node, string parentPath, List<Items> targetList)
         {
             if (node == null || node.FolderId == null) return;
+            // Mail-typed nodes, the user root and its categories among them, take the mail paths.
+            if (node.ExchangeType == CommonAPI.Type.mail) { ProcessNodeRecursive(node, parentPath, targetList); return; }
 
             string currentPath;
             if (node.ExchangeType == CommonAPI.Type.contact)
@@ -774,8 +780,8 @@ namespace Solrevo.Office365Backup.ViewModels
             if (node == null || node.FolderId == null) return;
 
             string currentPath = string.Empty;
-            // Unlike ProcessNodeRecursiveType, this variant also handles mail. Every entry it
-            // records is typed as mail, whatever the node's own type.
+            // Unlike ProcessNodeRecursiveType, this variant also handles mail. Each entry it
+            // records keeps the node's own type.
             if(node.ExchangeType == CommonAPI.Type.mail)
             {
                 if (string.IsNullOrEmpty(parentPath))
@@ -846,15 +852,17 @@ namespace Solrevo.Office365Backup.ViewModels
                         Type = "Folder",
                         isSelected = true,
                         IsFile = !node.IsFolder,
-                        ExchangeType = CommonAPI.Type.mail,
+                        ExchangeType = node.ExchangeType,
                         Name = node.Title
                     });
                 }
             }
 
+            // The user root and its category nodes carry the user id, so their children start a
+            // fresh path.
             foreach (var child in node.Children)
             {
-                ProcessNodeRecursive(child, currentPath, targetList);
+                ProcessNodeRecursive(child, node.FolderId == node.RootUserId ? "" : currentPath, targetList);
             }
         }
 

@@ -210,7 +210,7 @@ namespace Solrevo.Office365Backup.ViewModels
             }
             catch (Exception Ex)
             {
-
+                MessageBox.Show(Ex.Message);
             }
         }
 
@@ -258,8 +258,8 @@ namespace Solrevo.Office365Backup.ViewModels
             });
         }
         /// <summary>
-        /// Replaces the site root's placeholder with one lazily loading node per drive. It returns
-        /// quietly when the token call reports an error or when the site node is already gone.
+        /// Replaces the site root's placeholder with one lazily loading node per drive. It shows the
+        /// token call's error and returns, and returns quietly when the site node is already gone.
         /// </summary>
         private async Task FetchFoldersForSite(SharePointSiteOption site)
         {
@@ -279,7 +279,10 @@ namespace Solrevo.Office365Backup.ViewModels
                 var token = await Task.Run(() => tokenHandler.GetToken(ref error));
 
                 if (!string.IsNullOrEmpty(error))
+                {
+                    MessageBox.Show(error);
                     return;
+                }
 
                 var api = new SitesOperations();
                 var drives = await api.GetDrivesAsync(token, site.Id);
@@ -348,7 +351,10 @@ namespace Solrevo.Office365Backup.ViewModels
                 var token = await Task.Run(() => tokenHandler.GetToken(ref error));
 
                 if (!string.IsNullOrEmpty(error))
+                {
+                    MessageBox.Show(error);
                     return;
+                }
 
                 var api = new SitesOperations();
                 var drives = await api.GetDrivesAsync(token, site.Id);

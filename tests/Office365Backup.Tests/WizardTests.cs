@@ -114,6 +114,33 @@ public class WizardTests
     }
 
     [Fact]
+    public void Microsoft365PathBuilder_GivesEachCategoryItsOwnPathAndType()
+    {
+        var root = new SelectableFolderNodeMail("Ann", "", false, true, "u1", "u1");
+        var mailbox = new SelectableFolderNodeMail("Mailbox", "", false, true, "u1", "u1", root);
+        var calendars = new SelectableFolderNodeMail("Calendar", "", false, true, "u1", "u1", root);
+        var inbox = new SelectableFolderNodeMail("Inbox", "", true, true, "f1", "u1", mailbox);
+        var reports = new SelectableFolderNodeMail("Reports", "", true, false, "f2", "u1", inbox);
+        var work = new SelectableFolderNodeMail("Work", "", true, false, "c1", "u1", CommonAPI.Type.calender, calendars);
+        root.Children.Add(mailbox);
+        root.Children.Add(calendars);
+        mailbox.Children.Add(inbox);
+        inbox.Children.Add(reports);
+        calendars.Children.Add(work);
+
+        var step = (Microsoft365DataSelectionStepViewModel)System.Runtime.CompilerServices.RuntimeHelpers
+            .GetUninitializedObject(typeof(Microsoft365DataSelectionStepViewModel));
+        typeof(Microsoft365DataSelectionStepViewModel).GetField("m_job", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .SetValue(step, new CommonAPI.Job());
+        var saved = new List<CommonAPI.Items>();
+        typeof(Microsoft365DataSelectionStepViewModel).GetMethod("ProcessNodeRecursiveType", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .Invoke(step, new object[] { root, "", saved });
+
+        Assert.Equal(new[] { ("u1/mailFolders/f1/", CommonAPI.Type.mail), ("u1/mailFolders/f1/childFolders/f2/", CommonAPI.Type.mail), ("u1/calendars/c1/", CommonAPI.Type.calender) },
+            saved.Select(x => (x.Paths, x.ExchangeType)));
+    }
+
+    [Fact]
     public void DraftClone_SharesNoList()
     {
         var draft = new CreateBackupJobDraft { JobName = "Finance" };
