@@ -39,8 +39,9 @@ public class DatabaseHandler
 
 
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            logger.WriteLog(ex.Message, 44, "intelizationDatabase");
         }
 
     }

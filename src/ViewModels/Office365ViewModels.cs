@@ -159,15 +159,15 @@ public sealed class ShellViewModel : ViewModelBase
             currentViewModel = Dashboard;
 
             // This check is repeated at once by licenses(), which builds its own controller; any
-            // exception here is swallowed, leaving the demo defaults and possibly unbuilt screens.
+            // exception here is shown, leaving the demo defaults and possibly unbuilt screens.
             m_LicController = new LicenseController(m_ToolId, m_ToolName);
             m_ToolVersion = m_LicController.GetLicenceStatus(15);
             licenses();
             SetupTimer();
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-
+            MessageBox.Show(ex.Message);
         }
     }
     /// <summary>
