@@ -84,9 +84,14 @@ public class WizardTests
         Assert.True(CJobConfig.jobDetails.incrementalMigration && CJobConfig.jobDetails.incrementalOndrive);
 
         CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+        destination.IssharePointIncremkental = true;
         destination.IsSharePointEnabled = true;
+        Assert.True(CJobConfig.jobDetails.incrementalSharePoint);
         var day = destination.SharePointStartDate;
         Assert.Equal($"{day.Day:00}-{day.Month:00}-{day.Year} to {day.Day:00}-{day.Month:00}-{day.Year}", CJobConfig.jobDetails.dateFilterSharepoint);
+
+        destination.Reset();
+        Assert.False(CJobConfig.jobDetails.incrementalMigration || CJobConfig.jobDetails.incrementalOndrive || CJobConfig.jobDetails.incrementalSharePoint);
     }
 
     [Fact]
