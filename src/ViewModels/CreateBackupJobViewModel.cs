@@ -265,10 +265,10 @@ namespace Solrevo.Office365Backup.ViewModels
                 // happens.
                 System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
-                    GuidHelper guidHelper = new GuidHelper(filePath);
-                    guidHelper.Owner = System.Windows.Application.Current.MainWindow;
-                    guidHelper.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
-                    guidHelper.ShowDialog();
+                    GuideHelper guideHelper = new GuideHelper(filePath);
+                    guideHelper.Owner = System.Windows.Application.Current.MainWindow;
+                    guideHelper.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
+                    guideHelper.ShowDialog();
                 });
             }
             catch (Exception ex)

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 
 namespace Solrevo.Office365Backup.ViewModels;
 
-public class SeesionView : ViewModelBase
+public class SessionViewModel : ViewModelBase
 {
     public string JobId { get; set; }
     private readonly Action _navigateToMonitoring;
@@ -16,7 +16,7 @@ public class SeesionView : ViewModelBase
     /// <summary>
     /// Only the job id and navigation action are kept; the session and error arguments are ignored.
     /// </summary>
-    public SeesionView(string jobId, string seesion, string error, Action navigateToMonitoring)
+    public SessionViewModel(string jobId, string session, string error, Action navigateToMonitoring)
     {
         JobId = jobId;
         _navigateToMonitoring = navigateToMonitoring;

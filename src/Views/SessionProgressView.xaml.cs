@@ -4,15 +4,15 @@ using Solrevo.Office365Backup.Views;
 
 namespace Solrevo.Office365Backup.Views
 {
-    public partial class SessionProgessView : UserControl
+    public partial class SessionProgressView : UserControl
     {
 
-        public string? UserJobI { get; set; }
-        public string? Sessiond { get; set; }
+        public string? UserJobId { get; set; }
+        public string? SessionId { get; set; }
         /// <summary>
         /// The arguments are accepted but not stored or used; the properties above stay null.
         /// </summary>
-        public SessionProgessView(string userJobI, string error, Action navigateToMonitoring)
+        public SessionProgressView(string userJobId, string error, Action navigateToMonitoring)
         {
             InitializeComponent();
         }

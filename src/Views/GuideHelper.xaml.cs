@@ -2,12 +2,12 @@ using System.Windows;
 
 namespace Solrevo.Office365Backup.Views
 {
-    public partial class GuidHelper : Window
+    public partial class GuideHelper : Window
     {
         /// <summary>
         /// Shows the help page at filePath.
         /// </summary>
-        public GuidHelper(string filePath)
+        public GuideHelper(string filePath)
         {
             InitializeComponent();
             Browser.Navigate(new Uri(filePath));
