@@ -245,7 +245,7 @@ namespace Solrevo.Office365Backup.ViewModels
         public ICommand BackupHistoryCommand { get; set; }
 
         public ObservableCollection<BackupItem> BackupItems { get; set; }
-        public static int countRuningg { get; set; }
+        public static int countRunning { get; set; }
 
         // Bound to: Command="{Binding StartCommand}" CommandParameter="{Binding BackupName}"
         public ICommand StartCommand { get; set; }
@@ -270,7 +270,7 @@ namespace Solrevo.Office365Backup.ViewModels
             RemoveJob = new RelayCommand<string>(RemoveJobfromlist);
             backJobPage = new RelayCommand(backJob);
             BackupHistoryCommand = new RelayCommand<string>(OpenBackupHistory);
-            Intlization();
+            Initialize();
             SetupTimer();
         }
         public void backJob()
@@ -294,7 +294,7 @@ namespace Solrevo.Office365Backup.ViewModels
                     task.Folder.DeleteTask(Jobid, exceptionOnNotExists: true);
                 }
             }
-            Intlization();
+            Initialize();
         }
         private void OpenBackupHistory(string jobId)
         {
@@ -373,19 +373,19 @@ namespace Solrevo.Office365Backup.ViewModels
         private void Timer_Tick(object sender, EventArgs e)
         {
             // This will automatically fire every 10 seconds while the ViewModel is active
-            Intlization();
+            Initialize();
         }
-        public TaskState Statusa { get; set; }
+        public TaskState TaskState { get; set; }
         /// <summary>
         /// Rebuilds BackupItems from the stored job list and the live scheduler state. It runs once
         /// from the constructor, again after a removal, and every 10 seconds from the timer. Each
         /// job opens its own TaskService and uses a recursive FindTask.
         /// </summary>
-        public void Intlization()
+        public void Initialize()
         {
             // The running count is rebuilt from zero on every refresh. It is static, so every
             // instance of this view model shares and resets the same value.
-            countRuningg = 0;
+            countRunning = 0;
             LocalOprations.XmlJobStorageService objservice = new LocalOprations.XmlJobStorageService();
             List<CommonAPI.Job> joblist = objservice.GetJobs();
             // The list is cleared before the null check, so a missing job store shows an empty
@@ -400,33 +400,32 @@ namespace Solrevo.Office365Backup.ViewModels
             {
                 try
                 {
-                    DateTime? dtLastexe = null;
-                    DateTime? dtNext = null;
-                    Statusa = TaskState.Unknown;
+                    DateTime? dtCreated = null;
+                    DateTime? dtLastRun = null;
+                    TaskState = TaskState.Unknown;
                     using (var ts = new Microsoft.Win32.TaskScheduler.TaskService())
                     {
                         var task = ts.FindTask(job.Id, true);
 
                         if (task != null)
                         {
-                            dtLastexe = task.Definition.RegistrationInfo.Date;
-                            // LastRunTime, not a next-run time, fills the "next" column; the
-                            // scheduler reports a task that never ran with a placeholder date
-                            // rather than null.
-                            Statusa = task.State;
-                            dtNext = task.LastRunTime;
+                            dtCreated = task.Definition.RegistrationInfo.Date;
+                            // The scheduler reports a task that never ran with a placeholder
+                            // date rather than null.
+                            TaskState = task.State;
+                            dtLastRun = task.LastRunTime;
                         }
                     }
-                    if (Statusa == Microsoft.Win32.TaskScheduler.TaskState.Running)
-                        countRuningg++;
+                    if (TaskState == Microsoft.Win32.TaskScheduler.TaskState.Running)
+                        countRunning++;
                     DateTime? dtTime = null;
                     // Dates equal to DateTime.MaxValue or either of the two fixed dates are shown
                     // as "N/A". Any other value is formatted with "g", the short date and short
                     // time pattern.
-                    if (dtNext != DateTime.MaxValue && dtNext != new DateTime(1999,12,31) && dtNext != new DateTime(1999, 11, 30))
+                    if (dtLastRun != DateTime.MaxValue && dtLastRun != new DateTime(1999,12,31) && dtLastRun != new DateTime(1999, 11, 30))
                     {
                          
-                        dtTime = dtNext;
+                        dtTime = dtLastRun;
                     }
 
 
@@ -434,10 +433,10 @@ namespace Solrevo.Office365Backup.ViewModels
                     {
                         backid = job.Id,
                         BackupName = job.Name,
-                        BackupPath = dtLastexe?.ToString("g") ?? "N/A",
-                        BackupType = dtTime?.ToString("g") ?? "N/A",
+                        Created = dtCreated?.ToString("g") ?? "N/A",
+                        LastRun = dtTime?.ToString("g") ?? "N/A",
                         OnlyGet = "Ready",
-                        Status = job.ScheduleStatus == "Paused" ? "Paused":Statusa.ToString(),
+                        Status = job.ScheduleStatus == "Paused" ? "Paused":TaskState.ToString(),
                     });
                 }
                 catch (Exception ex)
@@ -454,15 +453,15 @@ namespace Solrevo.Office365Backup.ViewModels
     public class BackupItem : ViewModelBase
     {
         public string BackupName { get; set; }
-        public string BackupType { get; set; }
+        public string LastRun { get; set; }
         public string backid { get; set; }
-        public string BackupPath { get; set; }
+        public string Created { get; set; }
         public string OnlyGet { get; set; }
         public string Status { get; set; }
         public string Remark { get; set; }
     }
 
-    public class MonitotingDetail : ViewModelBase
+    public class MonitoringDetailViewModel : ViewModelBase
     {
         private string jobId;
         /// <summary>
@@ -522,7 +521,7 @@ namespace Solrevo.Office365Backup.ViewModels
         public ICommand PauseCommand { get; set; }
         public ICommand backJobPage { get; set; }
 
-        public TaskState StatusC { get; set; }
+        public TaskState TaskState { get; set; }
 
         public ObservableCollection<Jobdetail> Backjobdetail { get; set; } = new ObservableCollection<Jobdetail>();
 
@@ -533,7 +532,7 @@ namespace Solrevo.Office365Backup.ViewModels
 
         public ObservableCollection<string> StatusDisplay { get; set; } = new ObservableCollection<string>();
 
-        public MonitotingDetail(string jobId,string error,Action navigateToMonitoring)
+        public MonitoringDetailViewModel(string jobId,string error,Action navigateToMonitoring)
         {
             this.JobId = jobId;
             _navigateToMonitoring = navigateToMonitoring;
@@ -574,7 +573,7 @@ namespace Solrevo.Office365Backup.ViewModels
         private void Timer_Tick(object sender, EventArgs e)
         {
             // This will automatically fire every 5 seconds while the ViewModel is active
-            Prgress(JobId);
+            Progress(JobId);
             ReadJobdetail(jobId);
         }
 
@@ -588,7 +587,7 @@ namespace Solrevo.Office365Backup.ViewModels
                 if (task != null)
                 {
   
-                    // 2. Create and save the CommonAPI status object
+                    // Create and save the CommonAPI status object
                     var statusholder = new CommonAPI.ExecutionStatus
                     {
                         JobId = jobId,
@@ -694,7 +693,7 @@ namespace Solrevo.Office365Backup.ViewModels
             }
             return $"{number:F2} {suffix[counter]}";
         }
-        public void Prgress(string name)
+        public void Progress(string name)
         {
 
             try
@@ -723,8 +722,8 @@ namespace Solrevo.Office365Backup.ViewModels
 
                         backitem.Add(new Backups
                         {
-                            BackupName = progress.SourcePath,
-                            TotalItems = progress.DestinationPath,
+                            SourcePath = progress.SourcePath,
+                            DestinationPath = progress.DestinationPath,
                             FileName = !string.IsNullOrEmpty(progress.FileName) ? progress.FileName : progress.FileId,
                             Status = progress.Status,
                             TotalSize = string.IsNullOrEmpty(progress.FileName) ? progress.FileSize : sizeRead,
@@ -746,7 +745,7 @@ namespace Solrevo.Office365Backup.ViewModels
             try
             {
                 LocalOprations.XmlUserMappingService objxml = new LocalOprations.XmlUserMappingService();
-                List<CommonAPI.Items> objprog = objxml.Read(jobId);
+                List<CommonAPI.Items> items = objxml.Read(jobId);
                 // The job id is added once and never removed, so this display list only ever
                 // grows.
                 if (!JobidDisplay.Contains(jobId))
@@ -754,7 +753,7 @@ namespace Solrevo.Office365Backup.ViewModels
 
                 Backjobdetail.Clear();
 
-                if (objprog == null || objprog.Count == 0)
+                if (items == null || items.Count == 0)
                     return;
 
                 using (var ts = new TaskService())
@@ -762,15 +761,15 @@ namespace Solrevo.Office365Backup.ViewModels
                     var task = ts.FindTask(jobId, true);
                     if (task != null)
                     {
-                        StatusC = task.State;
+                        TaskState = task.State;
 
                         if (!IsJobstop && !IsPaused)
                         {
-                            if (StatusC == TaskState.Ready || StatusC == TaskState.Disabled)
+                            if (TaskState == TaskState.Ready || TaskState == TaskState.Disabled)
                             {
                                 IsJobRunning = false;
                             }
-                            else if (StatusC == TaskState.Running)
+                            else if (TaskState == TaskState.Running)
                             {
                                 IsJobRunning = true;
                             }
@@ -778,36 +777,36 @@ namespace Solrevo.Office365Backup.ViewModels
                     }
                 }
 
-                bool anyFailed = objprog.Any(v => v.Status.ToString() == "Fail");
+                bool anyFailed = items.Any(v => v.Status.ToString() == "Fail");
 
-                foreach (var jobName in objprog)
+                foreach (var item in items)
                 {
-                    string backtype = jobName.IsFile ? "Selective" : "Full";
+                    string backtype = item.IsFile ? "Selective" : "Full";
 
-                    // 1. Handle dynamic display override for idle system downs
-                    if (StatusC == TaskState.Ready || StatusC == TaskState.Disabled)
+                    // Handle dynamic display override for idle system downs
+                    if (TaskState == TaskState.Ready || TaskState == TaskState.Disabled)
                     {
                         // While the scheduler task is idle or disabled, any item not Done, Skip or
                         // Fail is shown as Stopped. This change is made on the loaded item object
                         // itself.
-                        if (jobName.Status != CommonAPI.StatusEnum.Done && jobName.Status != CommonAPI.StatusEnum.Skip && jobName.Status != CommonAPI.StatusEnum.Fail)
-                            jobName.Status = CommonAPI.StatusEnum.Stopped;
+                        if (item.Status != CommonAPI.StatusEnum.Done && item.Status != CommonAPI.StatusEnum.Skip && item.Status != CommonAPI.StatusEnum.Fail)
+                            item.Status = CommonAPI.StatusEnum.Stopped;
                     }
 
-                    // 2. Safe parse status string compliant to enum structure
-                    if (!Enum.TryParse<StatusEnum>(jobName.Status.ToString(), out StatusEnum getstatus))
+                    // Safe parse status string compliant to enum structure
+                    if (!Enum.TryParse<StatusEnum>(item.Status.ToString(), out StatusEnum getstatus))
                     {
                         getstatus = StatusEnum.Stopped;
                     }
 
-                    CommonAPI.StatusEnum statusforclass = jobName.Status;
+                    CommonAPI.StatusEnum statusforclass = item.Status;
                     if (IsPaused)
                     {
                         getstatus = StatusEnum.Paused;
                         statusforclass = CommonAPI.StatusEnum.Paused;
                     }
 
-                    if (jobName.Status == CommonAPI.StatusEnum.Stopped)
+                    if (item.Status == CommonAPI.StatusEnum.Stopped)
                     {
                         statusforclass = CommonAPI.StatusEnum.Stopped;
                         getstatus = StatusEnum.Stopped;
@@ -815,7 +814,7 @@ namespace Solrevo.Office365Backup.ViewModels
                         _isJobRunning = false;
                     }
 
-                    // 4. Overwrites the parent job record visually if any single user failed or is not started
+                    // Overwrites the parent job record visually if any single user failed or is not started
                     if (anyFailed && !IsPaused && !IsJobstop)
                     {
                         // If at least one value has failed, everyone else overrides to Pending as requested
@@ -831,14 +830,14 @@ namespace Solrevo.Office365Backup.ViewModels
                          jobName = this.JobId,
                          status = statusforclass 
                      });
-                    // 5. Final Layout Push to List Visual Data Context
+                    // Final Layout Push to List Visual Data Context
                     Backjobdetail.Add(new Jobdetail
                     {
-                        jobName = jobName.Name,
-                        typoe = jobName.Type,
+                        jobName = item.Name,
+                        type = item.Type,
                         BackType = backtype,
                         status = getstatus,
-                        Remarks = jobName.Remark
+                        Remarks = item.Remark
                     });
                 }
             }
@@ -853,15 +852,15 @@ namespace Solrevo.Office365Backup.ViewModels
     public class Jobdetail
     {
         public string jobName { get; set; }
-        public string typoe { get; set; }
+        public string type { get; set; }
         public string BackType { get; set; }
         public StatusEnum status { get; set; }
         public string Remarks { get; set; }
     }
     public class Backups
     {
-        public string BackupName { get; set; }
-        public string TotalItems { get; set; }
+        public string SourcePath { get; set; }
+        public string DestinationPath { get; set; }
         public string Progress { get; set; }
 
         public string FileName { get; set; }
@@ -874,7 +873,7 @@ namespace Solrevo.Office365Backup.ViewModels
 
     public class MigrationDetail
     {
-        public string jobidm { get; set; }
+        public string jobId { get; set; }
     }
     public sealed class RelayCommand : ICommand
     {

@@ -51,7 +51,7 @@ public sealed class DashboardViewModel : ViewModelBase
 
         RecentJobs = new ObservableCollection<BackupJob>();
         // Loads real counts and recent jobs once right away so they do not wait for the first tick.
-        JobdetailFect();
+        JobdetailFetch();
 
         // Refreshes the stats every 5 seconds; the timer is never stopped here, so it keeps this
         // view model alive while ticking.
@@ -66,10 +66,10 @@ public sealed class DashboardViewModel : ViewModelBase
 
     private void Timer_Tick(object? sender, EventArgs e)
     {
-        JobdetailFect();
+        JobdetailFetch();
     }
 
-    public void JobdetailFect()
+    public void JobdetailFetch()
     {
         // A new storage service is created on every tick, so each refresh rereads the stored jobs.
         var storage = new LocalOprations.XmlJobStorageService();
@@ -99,7 +99,7 @@ public sealed class DashboardViewModel : ViewModelBase
             Stats.Add(new DashboardStat("Total Jobs", totalJobs.ToString(), "\uE821", Blue, Brush("#EAF2FF")));
             // Running count comes from the static counter on MonitoringViewModel, not from the
             // stored schedule status, so runningJobs computed above is never shown.
-            Stats.Add(new DashboardStat("Running Jobs", MonitoringViewModel.countRuningg.ToString(), "\uE768", Green, Brush("#E8F7EC")));
+            Stats.Add(new DashboardStat("Running Jobs", MonitoringViewModel.countRunning.ToString(), "\uE768", Green, Brush("#E8F7EC")));
             Stats.Add(new DashboardStat("Completed Jobs", completedJobs.ToString(), "\uE73E", Green, Brush("#E8F7EC")));
             Stats.Add(new DashboardStat("Failed Jobs", failedJobs.ToString(), "\uE7BA", Red, Brush("#FDECEC")));
             // The fifth tile keeps an empty title and value so the layout stays at five cards.

@@ -126,7 +126,7 @@ public sealed class ShellViewModel : ViewModelBase
             // The "Backup Jobs" navigation shows this monitoring screen, not BackupJobs;
             // BackupJobs is still built because CreateBackupJob adds new jobs through
             // BackupJobs.AddCreatedJob.
-            BackupJoba = new MonitoringViewModel(this);
+            Monitoring = new MonitoringViewModel(this);
             BackupJobs = new BackupJobsViewModel(
                                     ShowDashboard,
                                     ShowCreateBackupJob,
@@ -239,7 +239,7 @@ public sealed class ShellViewModel : ViewModelBase
     public DashboardViewModel Dashboard { get; }
 
     public CreateBackupJobViewModel CreateBackupJob { get; }
-    public MonitoringViewModel BackupJoba { get; }
+    public MonitoringViewModel Monitoring { get; }
 
     public BackupJobsViewModel BackupJobs { get; }
     public JobRunningViewModel JobRunning { get; }
@@ -268,7 +268,7 @@ public sealed class ShellViewModel : ViewModelBase
     /// </summary>
     public void ShowMonitoringDetail(string jobId,string error="")
     {
-        CurrentViewModel = new MonitotingDetail(jobId,error, ShowBackupJobs);
+        CurrentViewModel = new MonitoringDetailViewModel(jobId,error, ShowBackupJobs);
         SelectNavigation("");
     }
     private void ShowDashboard()
@@ -285,7 +285,7 @@ public sealed class ShellViewModel : ViewModelBase
 
     private void ShowBackupJobs()
     {
-        CurrentViewModel = BackupJoba;
+        CurrentViewModel = Monitoring;
         SelectNavigation("Backup Jobs");
     }
 
