@@ -76,7 +76,7 @@ public sealed class ReportsLogsViewModel : ViewModelBase
         if (selectedSession == null) return;
         // Sessions belong to the selected job, so with no selection the id is empty and the lookup
         // below finds no match.
-        string currentJobId = selecetedJob?.jobid ?? "";
+        string currentJobId = SelectedJob?.jobid ?? "";
         string sessionId = selectedSession.sessionId;
         var matchedJob = HistoryJob.FirstOrDefault(x => x.jobid == currentJobId);
         if (matchedJob == null)
@@ -99,7 +99,7 @@ public sealed class ReportsLogsViewModel : ViewModelBase
         win.ShowDialog();
     }
     private HistoryJobsModel _selectedJob;
-    public HistoryJobsModel selecetedJob
+    public HistoryJobsModel SelectedJob
     {
         get
         {
@@ -112,7 +112,7 @@ public sealed class ReportsLogsViewModel : ViewModelBase
             if (_selectedJob != value)
             {
                 _selectedJob = value;
-                OnPropertyChanged(nameof(selecetedJob));
+                OnPropertyChanged(nameof(SelectedJob));
                 if (_selectedJob != null)
                     LoadSessions(_selectedJob);
                 else
@@ -141,8 +141,8 @@ public sealed class ReportsLogsViewModel : ViewModelBase
     private void Timer_Tick(object sender, EventArgs e)
     {
         jobhistory();
-        if (selecetedJob != null)
-            LoadSessions(selecetedJob);
+        if (SelectedJob != null)
+            LoadSessions(SelectedJob);
     }
 
     private async void ExecuteRefresh()
@@ -157,7 +157,7 @@ public sealed class ReportsLogsViewModel : ViewModelBase
             await Task.Delay(100);
             // The selection is captured before the awaits so sessions reload for the job selected
             // when refresh began, even if it changes meanwhile.
-            var activeJob = selecetedJob;
+            var activeJob = SelectedJob;
             await Task.Run(() =>
             {
                 jobhistory();
@@ -235,10 +235,10 @@ public sealed class ReportsLogsViewModel : ViewModelBase
         {
             History.Add(new ReportHistoryItemUser
             {
-                jobid = sessionid,
-                jobname = userMapping.Name,
+                sessionId = sessionid,
+                name = userMapping.Name,
                 type = userMapping.Type,
-                lastRun = userMapping.Status.ToString(),
+                status = userMapping.Status.ToString(),
             });
         }
     }
@@ -297,9 +297,9 @@ public sealed class ReportsLogsViewModel : ViewModelBase
             Sessions.Add(new SessionItem
             {
                 sessionId = session.SessionId,
-                type = status,
+                status = status,
                 startTime = startTimeString,
-                endtime = endTimeString
+                endTime = endTimeString
             });
         }
         // The items carry the job's current statuses, so they are shown once, under the latest session.
@@ -327,19 +327,19 @@ public sealed class ReportsLogsViewModel : ViewModelBase
 }
 public class SessionItem: ViewModelBase
 {
-    public string jobUserses { get; set; }
+    public string jobUsers { get; set; }
     public string sessionId { get; set; }
-    public string type { get; set; }
+    public string status { get; set; }
     public string startTime { get; set; }
-    public string endtime { get; set; }
+    public string endTime { get; set; }
 }
 public class ReportHistoryItemUser : ViewModelBase
 {
-    public string jobid { get; set; }
-    public string jobname { get; set; }
+    public string sessionId { get; set; }
+    public string name { get; set; }
     public string type { get; set; }
-    public string lastRun { get; set; }
-    public string jobUserses { get; set; }
+    public string status { get; set; }
+    public string jobUsers { get; set; }
 }
 public class HistoryJobsModel : ViewModelBase
 {
@@ -357,6 +357,6 @@ public class HistoryJobsModel : ViewModelBase
             OnPropertyChanged(nameof(jobname));
         }
     }
-    public string jobUserses { get; set; }
+    public string jobUsers { get; set; }
 
 }
