@@ -149,22 +149,22 @@ namespace Solrevo.Office365Backup.ViewModels
                     // first stored credential (the active one) is the one in use and the one
                     // marked selected.
                     var repo = new CredentialXmlRepository(EnumDomainRole.Source);                    
-                    var credential = repo.ReadAll();
-                    if (credential != null && credential.Count > 0)
+                    var credentials = repo.ReadAll();
+                    if (credentials != null && credentials.Count > 0)
                     {  
-                        foreach (var credentials in credential)
+                        foreach (var credential in credentials)
                         {
                             // Stored accounts are listed with "0" placeholders for the id and
                             // secret fields, and the timestamp is the load time. Only SaveAccount
                             // adds entries that carry the real values.
-                            Accounts.Add(new TenantAccountOption(credentials.Domain,"0","0","0", "0", DateTime.Now.ToString("dd MMM yyyy hh:mm tt"), false));
+                            Accounts.Add(new TenantAccountOption(credential.Domain,"0","0","0", "0", DateTime.Now.ToString("dd MMM yyyy hh:mm tt"), false));
                         }
                         if (CJobConfig.jobDetails == null)
                         {
                             CJobConfig.jobDetails = new Job();
                         }
-                        CJobConfig.jobDetails.SourceCredential = credential[0];
-                        DomainAccount = credential[0].Domain;
+                        CJobConfig.jobDetails.SourceCredential = credentials[0];
+                        DomainAccount = credentials[0].Domain;
                         // This is reached only when at least one credential was read, so index 0
                         // exists here.
                         Accounts[0].IsSelected = true;
@@ -221,19 +221,19 @@ namespace Solrevo.Office365Backup.ViewModels
             {
                 var repo = new CredentialXmlRepository(EnumDomainRole.Source);
                 
-                var credential = repo.ReadAll();
-                if (credential != null && credential.Count > 0)
+                var credentials = repo.ReadAll();
+                if (credentials != null && credentials.Count > 0)
                 {
-                    foreach (var credentials in credential)
+                    foreach (var credential in credentials)
                     {
-                        Accounts.Add(new TenantAccountOption(credentials.Domain, "0", "0", "0", "0", DateTime.Now.ToString("dd MMM yyyy hh:mm tt"), false));
+                        Accounts.Add(new TenantAccountOption(credential.Domain, "0", "0", "0", "0", DateTime.Now.ToString("dd MMM yyyy hh:mm tt"), false));
                     }
                     if (CJobConfig.jobDetails == null)
                     {
                         CJobConfig.jobDetails = new Job();
                     }
-                    CJobConfig.jobDetails.SourceCredential = credential[0];
-                    DomainAccount = credential[0].Domain;
+                    CJobConfig.jobDetails.SourceCredential = credentials[0];
+                    DomainAccount = credentials[0].Domain;
                     Accounts[0].IsSelected = true;
                 }
             }
@@ -451,7 +451,7 @@ namespace Solrevo.Office365Backup.ViewModels
                         OnPropertyChanged(nameof(ValidationMessage));
                         return;
                     }
-                    BackupOptions.triger();
+                    BackupOptions.Trigger();
                     CreateJob();
                     // isJobCreated is cleared right after CreateJob so that the next pass through
                     // step 5 is not refused by the isJobCreated guard in CreateJob.
@@ -463,7 +463,7 @@ namespace Solrevo.Office365Backup.ViewModels
                     CJobConfig.jobDetails.DestinationPath = null;
                     Destination.Reset();
                     Microsoft365DataSelection.GetUsers();
-                    Microsoft365DataSelection.intilization();
+                    Microsoft365DataSelection.Initialize();
                     reset();
                     SharePointDataSelection.Initialize();
                     SharePointDataSelection.reset();
@@ -498,7 +498,7 @@ namespace Solrevo.Office365Backup.ViewModels
                 // shows the matching panel.
                 if (CurrentStepNumber == 2)
                 {
-                    Microsoft365DataSelection.intilization();
+                    Microsoft365DataSelection.Initialize();
                     await SharePointDataSelection.Initialize();
                     IsBackupTypePopupVisible = true;
                     return;
@@ -518,7 +518,7 @@ namespace Solrevo.Office365Backup.ViewModels
                             await Task.Run(async () =>
                             {
                                 await SharePointDataSelection.Initialize();
-                                Microsoft365DataSelection.intilization();
+                                Microsoft365DataSelection.Initialize();
                             });
                         }
                         finally
@@ -575,10 +575,10 @@ namespace Solrevo.Office365Backup.ViewModels
                 var repo = new CredentialXmlRepository(EnumDomainRole.Source);
                 TokkenHandler tokkenHandler = new TokkenHandler(TenantId, ClientId, ClientSecret);
                 // Test to get the Azure Access Tocken 
-                string ex = "";
+                string error = "";
                 // Verification only tests whether a token can be obtained. It does not store
                 // anything.
-                string AzureToken = tokkenHandler.GetToken(ref ex);
+                string AzureToken = tokkenHandler.GetToken(ref error);
                 IsConnectionVerified = !string.IsNullOrEmpty(AzureToken);
                 if (string.IsNullOrEmpty(AzureToken) || AzureToken == "")
                 {
@@ -607,11 +607,11 @@ namespace Solrevo.Office365Backup.ViewModels
               
                 TokkenHandler tokkenHandler = new TokkenHandler(TenantId, ClientId, ClientSecret);
                 // Test to get the Azure Access Tocken 
-                string ex = "";
-                string AzureToken = tokkenHandler.GetToken(ref ex);
-                // Success is judged by the error text left in ex, not by the token. An empty error
+                string error = "";
+                string AzureToken = tokkenHandler.GetToken(ref error);
+                // Success is judged by the error text left in error, not by the token. An empty error
                 // with an empty token still goes on to the domain lookup.
-                if (string.IsNullOrEmpty(ex))
+                if (string.IsNullOrEmpty(error))
                 {
                     // Set the  Azure Cross Tenent Object 
                     if (CJobConfig.jobDetails == null)
@@ -625,10 +625,10 @@ namespace Solrevo.Office365Backup.ViewModels
                         // Get the Domain Name 
 
                         OtherOpearations otherOpearations = new OtherOpearations();
-                        string Domain = otherOpearations.GetDomainName(AzureToken, ref ex);
+                        string Domain = otherOpearations.GetDomainName(AzureToken, ref error);
                     // The credential is saved as active and added to history only when the domain
                     // lookup succeeds.
-                    if (string.IsNullOrEmpty(ex) && !string.IsNullOrEmpty(Domain))
+                    if (string.IsNullOrEmpty(error) && !string.IsNullOrEmpty(Domain))
                     {
                         credential.Domain = Domain;
                         UseAccount(credential);
@@ -638,7 +638,7 @@ namespace Solrevo.Office365Backup.ViewModels
                     else
                     {
                         // Nothing was saved: the popup stays open and says why.
-                        System.Windows.MessageBox.Show("The tenant's domain could not be read. " + ex);
+                        System.Windows.MessageBox.Show("The tenant's domain could not be read. " + error);
                         return;
                     }
                         // The saved account is added to the list and selected. A domain already
@@ -665,7 +665,7 @@ namespace Solrevo.Office365Backup.ViewModels
                 }
                 else
                 {
-                    System.Windows.MessageBox.Show(ex);
+                    System.Windows.MessageBox.Show(error);
                 }
                
             }
@@ -690,7 +690,7 @@ namespace Solrevo.Office365Backup.ViewModels
 
                 if (selectedCredential != null)
                 {
-                    // 🔥 Mark this account as active
+                    // Mark this account as active
                     var repos = new CredentialXmlRepository(EnumDomainRole.Source);
                     // Choosing an account writes it as the active credential in storage and on the
                     // shared job. The IsSelected flags in the list are left as the view sets them.
@@ -713,12 +713,12 @@ namespace Solrevo.Office365Backup.ViewModels
             {
                 var repo = new CredentialXmlRepository(EnumDomainRole.Source);
 
-                // 1️⃣ Remove from UI Collection
+                // Remove from UI Collection
                 Accounts.Remove(accountToRemove);
 
                 var currentCredentials = new Credential();
                 currentCredentials.Domain = accountToRemove.Tenant;
-                // 2️⃣ Remove from the saved accounts and the history storage
+                // Remove from the saved accounts and the history storage
                 repo.Remove(currentCredentials);
 
                 // A removed account in use gives way to the account the next start would use,
@@ -1083,7 +1083,7 @@ namespace Solrevo.Office365Backup.ViewModels
                     else
                     {
                         Draft.SelectedUsersOrSites = (selectedUserCount + MailBoxCount + OnedriveCount).ToString();
-                        Draft.SelectedFolderCount = Microsoft365DataSelection.SelectedFolderCounta;
+                        Draft.SelectedFolderCount = Microsoft365DataSelection.SelectedFolderCountText;
                     }
                    
 

@@ -353,7 +353,7 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
         };
     }
 
-    public void triger()
+    public void Trigger()
     {
         SaveBackupJob();
     }
@@ -392,7 +392,7 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
             xmlJobStorageService.SaveJob(m_objMainJob);
             xmlJobCredentialStorageService.SaveCredentials(m_objMainJob.Id, CJobConfig.jobDetails.SourceCredential);
 
-            List<Items> MailboxItems = new List<Items>();
+            List<Items> FullBackupItems = new List<Items>();
             List<Items> MailboxSelectiveItems = new List<Items>();
             List<Items> OneDriveSelectiveItems = new List<Items>();
             List<Items> SharepointSelectiveItems = new List<Items>();
@@ -415,7 +415,7 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
                                 try
                                 {
                                     filesList[fileIndex].Type = TypeEnum.OneDrive.ToString();
-                                    MailboxItems.Add(filesList[fileIndex]);
+                                    FullBackupItems.Add(filesList[fileIndex]);
                                 }
                                 catch { }
                             }
@@ -440,7 +440,7 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
                                 {
                                     filesList[fileIndex].Type = TypeEnum.OneDrive.ToString();
                                     filesList[fileIndex].IsFile = true;
-                                    MailboxItems.Add(filesList[fileIndex]);
+                                    FullBackupItems.Add(filesList[fileIndex]);
 
                                 }
                                 else
@@ -472,7 +472,7 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
                                 try
                                 {
                                     mailBoxItems[mailboxIndex].Type = TypeEnum.MailBox.ToString();
-                                    MailboxItems.Add(mailBoxItems[mailboxIndex]);
+                                    FullBackupItems.Add(mailBoxItems[mailboxIndex]);
                                 }
                                 catch { }
                             }
@@ -493,7 +493,7 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
                                 {
                                     mailBoxItems[mailboxIndex].Type = TypeEnum.MailBox.ToString();
                                     mailBoxItems[mailboxIndex].IsFile = true;
-                                    MailboxItems.Add(mailBoxItems[mailboxIndex]);
+                                    FullBackupItems.Add(mailBoxItems[mailboxIndex]);
 
                                 }
                                 else
@@ -527,7 +527,7 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
                                 try
                                 {
                                     sitesList[sitesIndex].Type = TypeEnum.SharePoint.ToString();
-                                    MailboxItems.Add(sitesList[sitesIndex]);
+                                    FullBackupItems.Add(sitesList[sitesIndex]);
                                 }
                                 catch { }
                             }
@@ -551,7 +551,7 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
                                     {
                                         sitesList[sitesIndex].Type = TypeEnum.SharePoint.ToString();
                                         sitesList[sitesIndex].IsFile = true;
-                                        MailboxItems.Add(sitesList[sitesIndex]);
+                                        FullBackupItems.Add(sitesList[sitesIndex]);
 
                                     }
                                     else
@@ -579,24 +579,24 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
             // Selective for mailbox
             if (!CJobConfig.jobDetails.MailselectiveBackup)
             {
-                // MailboxItems gathers the full-backup items from mail, OneDrive and sites
+                // FullBackupItems gathers the full-backup items from mail, OneDrive and sites
                 // together. It is written under the job Id on every branch.
-                new XmlUserMappingService().Write(m_objMainJob.Id, MailboxItems);
+                new XmlUserMappingService().Write(m_objMainJob.Id, FullBackupItems);
             }
             else
             {
-                new XmlUserMappingService().Write(m_objMainJob.Id, MailboxItems);
+                new XmlUserMappingService().Write(m_objMainJob.Id, FullBackupItems);
                 new XmlUserSelectiveMapping().Write(m_objMainJob.Id, MailboxSelectiveItems);
             }
             // The OneDrive selective file also holds the selective site items.
             if (!CJobConfig.jobDetails.OneDriveBackupBool && !CJobConfig.jobDetails.SharePointBool)
             {
-                new XmlUserMappingService().Write(m_objMainJob.Id, MailboxItems);
+                new XmlUserMappingService().Write(m_objMainJob.Id, FullBackupItems);
 
             }
             else
             {
-                new XmlUserMappingService().Write(m_objMainJob.Id, MailboxItems);
+                new XmlUserMappingService().Write(m_objMainJob.Id, FullBackupItems);
                 // selective for one drive
                 XmlUserSelectiveforOneDrive xmlUserSelectiveforOneDrive = new XmlUserSelectiveforOneDrive();
                 xmlUserSelectiveforOneDrive.Write(m_objMainJob.Id, OneDriveSelectiveItems);
@@ -671,7 +671,7 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
             else
             {
                 // Schedule mode only registers the task. Nothing runs until a trigger fires.
-                CreateJobTaskInTaskSchedular(jobTrigger, maxTime);
+                CreateJobTaskInTaskScheduler(jobTrigger, maxTime);
             }
 
 
@@ -686,7 +686,7 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
 
     }
 
-    private void CreateJobTaskInTaskSchedular(Trigger? jobTrigger = null, TimeSpan? maxTime = null)
+    private void CreateJobTaskInTaskScheduler(Trigger? jobTrigger = null, TimeSpan? maxTime = null)
     {
         try
         {
@@ -699,11 +699,11 @@ public sealed class BackupOptionsStepViewModel : ViewModelBase
                 td.RegistrationInfo.Description = "Solrevo Backup Job";
 
                 // Create an action that will execute the backend application when the task runs.
-                string? exePath1 = PathHelper.GetBackendExePath();
+                string? exePath = PathHelper.GetBackendExePath();
 
                 // The same job Id is used as the argument and as the task name, so re-saving a job
                 // updates its existing task.
-                td.Actions.Add(new ExecAction(exePath1, m_objMainJob.Id, null));
+                td.Actions.Add(new ExecAction(exePath, m_objMainJob.Id, null));
                 // Raise the task priority
                 td.Settings.Priority = ProcessPriorityClass.High;
 

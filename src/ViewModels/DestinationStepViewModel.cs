@@ -13,9 +13,9 @@ namespace Solrevo.Office365Backup.ViewModels
         bool _isMailboxEnabled;
         bool _isOneDriveEnabled;
         bool _isSharePointEnabled;
-        bool _isMailboxincremental;
-        bool _isSharePointboxincremental;
-        bool _IsOnedriveIncremkental;
+        bool _isMailboxIncremental;
+        bool _isSharePointIncremental;
+        bool _isOneDriveIncremental;
         public string _backupPath = "Select Backup Path";
         private DateTime _filterStartDate = DateTime.Now;
         private DateTime _filterEndDate = DateTime.Now;
@@ -24,7 +24,7 @@ namespace Solrevo.Office365Backup.ViewModels
         private DateTime _sharePointStartDate = DateTime.Now;
         private DateTime _sharePointEndDate = DateTime.Now;
         public string? maildatefilter = "";
-        public string? ondrivedateflter = "";
+        public string? onedrivedatefilter = "";
         public string? sharepointdatefilter = "";
         public DestinationStepViewModel()
         {
@@ -59,24 +59,24 @@ namespace Solrevo.Office365Backup.ViewModels
             }
         }
 
-        public bool IsOnedriveIncremkental
+        public bool IsOneDriveIncremental
         {
-            get => _IsOnedriveIncremkental;
+            get => _isOneDriveIncremental;
             set
             {
-                _IsOnedriveIncremkental = value;
-                OnPropertyChanged(nameof(IsOnedriveIncremkental));
+                _isOneDriveIncremental = value;
+                OnPropertyChanged(nameof(IsOneDriveIncremental));
                 UpdateOneDrive();
 
             }
         }
-        public bool IssharePointIncremkental
+        public bool IsSharePointIncremental
         {
-            get => _isSharePointboxincremental;
+            get => _isSharePointIncremental;
             set
             {
-                _isSharePointboxincremental = value;
-                OnPropertyChanged(nameof(IssharePointIncremkental));
+                _isSharePointIncremental = value;
+                OnPropertyChanged(nameof(IsSharePointIncremental));
                 UpdateSharePoint();
             }
         }
@@ -84,7 +84,7 @@ namespace Solrevo.Office365Backup.ViewModels
         {
             // The incremental flag is stored as true only while the service itself is enabled;
             // toggling either box calls this, so both orders store the same flag.
-            if (IsOneDriveEnabled == true && IsOnedriveIncremkental == true)
+            if (IsOneDriveEnabled == true && IsOneDriveIncremental == true)
             {
                 CJobConfig.jobDetails.incrementalOndrive = true;
             }
@@ -95,7 +95,7 @@ namespace Solrevo.Office365Backup.ViewModels
         }
         public void UpdateSharePoint()
         {
-            if (IsSharePointEnabled == true && IssharePointIncremkental == true)
+            if (IsSharePointEnabled == true && IsSharePointIncremental == true)
             {
                 CJobConfig.jobDetails.incrementalSharePoint = true;
             }
@@ -104,19 +104,19 @@ namespace Solrevo.Office365Backup.ViewModels
                 CJobConfig.jobDetails.incrementalSharePoint = false;
             }
         }
-        public bool IsMailIncremtal
+        public bool IsMailboxIncremental
         {
-            get => _isMailboxincremental;
+            get => _isMailboxIncremental;
             set
             {
-                _isMailboxincremental = value;
-                OnPropertyChanged(nameof(IsMailIncremtal));
+                _isMailboxIncremental = value;
+                OnPropertyChanged(nameof(IsMailboxIncremental));
                 UpdateMailboxIncremental();
             }
         }
         public void UpdateMailboxIncremental()
         {
-            if (IsMailboxEnabled == true && IsMailIncremtal == true)
+            if (IsMailboxEnabled == true && IsMailboxIncremental == true)
             {
                 CJobConfig.jobDetails.incrementalMigration = true;
             }
@@ -250,14 +250,14 @@ namespace Solrevo.Office365Backup.ViewModels
         {
             if (IsOneDriveEnabled)
             {
-                ondrivedateflter = FormattableString.Invariant($"{OneDriveStartDate:dd-MM-yyyy} to {OneDriveEndDate:dd-MM-yyyy}");
-                CJobConfig.jobDetails.dateFilterOneDrive = ondrivedateflter;
+                onedrivedatefilter = FormattableString.Invariant($"{OneDriveStartDate:dd-MM-yyyy} to {OneDriveEndDate:dd-MM-yyyy}");
+                CJobConfig.jobDetails.dateFilterOneDrive = onedrivedatefilter;
             }
             else
             {
-                ondrivedateflter = null;
-                CJobConfig.jobDetails.dateFilterOneDrive = ondrivedateflter;
-                ondrivedateflter = "Disabled";
+                onedrivedatefilter = null;
+                CJobConfig.jobDetails.dateFilterOneDrive = onedrivedatefilter;
+                onedrivedatefilter = "Disabled";
             }
         }
 
@@ -326,9 +326,9 @@ namespace Solrevo.Office365Backup.ViewModels
         }
        
     }
-    public class historyCredtinal
+    public class HistoryCredential
     {
-        public historyCredtinal()
+        public HistoryCredential()
         {
         }
     }

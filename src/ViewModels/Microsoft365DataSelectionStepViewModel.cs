@@ -21,14 +21,14 @@ namespace Solrevo.Office365Backup.ViewModels
     public sealed class Microsoft365DataSelectionStepViewModel : ViewModelBase
     {
         public ObservableCollection<UserModel> MailList { get; set; } = new ObservableCollection<UserModel>();
-        public ObservableCollection<UserModel> OneListUser { get; set; } = new ObservableCollection<UserModel>();
+        public ObservableCollection<UserModel> OneDriveList { get; set; } = new ObservableCollection<UserModel>();
 
         private readonly object _collectionLock = new object();
         private Microsoft365UserOption selectedUser;
         private LocalOprations.CExecutionHandlerForBackend CExeHandler;
         private LogGenerator logger = new LogGenerator();
         public CreateBackupJobDraft draft;
-        public string erorr;
+        public string error;
         public ObservableCollection<Items> SelectedFolderItems { get; set; } = new ObservableCollection<Items>();
         private bool isLoadingView = false;
 
@@ -37,7 +37,7 @@ namespace Solrevo.Office365Backup.ViewModels
             ShowMailboxCommand = new RelayCommand(() => ActiveView = "Mailbox");
             ShowOneDriveCommand = new RelayCommand(() => ActiveView = "OneDrive");
             SelectUserCommand = new RelayCommand<Microsoft365UserOption>(SelectUser);
-            FolderSelectedCommand = new RelayCommand<SelectableFolderNodeMail>(onfolderclick);
+            FolderSelectedCommand = new RelayCommand<SelectableFolderNodeMail>(OnFolderClick);
 
             // This static hook is shared by every node. The most recently built view model
             // replaces it, so its recalculation handles every node's path refresh.
@@ -45,7 +45,7 @@ namespace Solrevo.Office365Backup.ViewModels
             {
                 RecalculateSelectedFolderPaths();
             };
-            intilization();
+            Initialize();
             // The first user is selected only if Users is already filled by the time this line
             // runs. GetUsers is called without being awaited here, and it adds users on the
             // dispatcher.
@@ -56,7 +56,7 @@ namespace Solrevo.Office365Backup.ViewModels
         public ObservableCollection<Microsoft365UserOption> Users { get; set; } = new ObservableCollection<Microsoft365UserOption>();
         public ICommand FolderSelectedCommand { get; set; }
 
-        public void onfolderclick(SelectableFolderNodeMail selectedFolder)
+        public void OnFolderClick(SelectableFolderNodeMail selectedFolder)
         {
             if (selectedFolder == null)
             {
@@ -66,7 +66,7 @@ namespace Solrevo.Office365Backup.ViewModels
             logger.WriteLog($"[UI Selection Updated] Folder: {selectedFolder.Title}, Status: {selectedFolder.IsChecked}");
         }
 
-        public async void OnUserselection(string userId, bool isSelected, Microsoft365UserOption mo)
+        public async void OnUserSelection(string userId, bool isSelected, Microsoft365UserOption userOption)
         {
             // A new draft is created on every toggle, so the draft holds only the counts from the
             // latest change.
@@ -76,7 +76,7 @@ namespace Solrevo.Office365Backup.ViewModels
             // lists are left untouched. Writing them back would be redundant during that replay.
             if (!isLoadingView)
             {
-                var targetCollection = (ActiveView == "Mailbox") ? MailList : OneListUser;
+                var targetCollection = (ActiveView == "Mailbox") ? MailList : OneDriveList;
                 var existingItem = targetCollection.FirstOrDefault(x => x.UserId == userId);
 
                 if (existingItem != null)
@@ -85,7 +85,7 @@ namespace Solrevo.Office365Backup.ViewModels
                 }
                 else
                 {
-                    targetCollection.Add(new UserModel { UserName = mo.Name, UserId = userId, IsSelected = isSelected });
+                    targetCollection.Add(new UserModel { UserName = userOption.Name, UserId = userId, IsSelected = isSelected });
                 }
             }
 
@@ -104,7 +104,7 @@ namespace Solrevo.Office365Backup.ViewModels
                 {
                     // The root node uses the user id as both its FolderId and its RootUserId. Path
                     // building relies on that equality to spot the user root.
-                    var userRootNode = new SelectableFolderNodeMail(mo.Name, "", false, true, userId, userId);
+                    var userRootNode = new SelectableFolderNodeMail(userOption.Name, "", false, true, userId, userId);
 
                     // Children is changed only on the UI thread, since it is an observable
                     // collection bound to the tree.
@@ -136,26 +136,26 @@ namespace Solrevo.Office365Backup.ViewModels
                     if (isMailboxView) m_job.isMailBoxSelected = true;
                     else m_job.isOneDriveSelected = true;
 
-                    // Only one "User" entry per user is kept, so Itemcount counts distinct users
+                    // Only one "User" entry per user is kept, so ItemCount counts distinct users
                     // added.
                     if (!targetJobList.Any(x => x.Id == userId && x.Type == "User"))
                     {
-                        Itemcount++;
+                        ItemCount++;
                         targetJobList.Add(new Items
                         {
                             Id = userId,
-                            Name = mo.Name,
-                            isSelected = mo.IsSelected,
+                            Name = userOption.Name,
+                            isSelected = userOption.IsSelected,
                             Type = "User",
                             folderId = null, // User level
                             IsFile = false
                         });
-                        if (isMailboxView) Solrevo.Office365Backup.Models.CJobConfig.jobDetails.isMailBoxSelected = mo.IsSelected;
-                        else Solrevo.Office365Backup.Models.CJobConfig.jobDetails.isOneDriveSelected = mo.IsSelected;
-                        SelectedUsersOrSites = Itemcount.ToString();
+                        if (isMailboxView) Solrevo.Office365Backup.Models.CJobConfig.jobDetails.isMailBoxSelected = userOption.IsSelected;
+                        else Solrevo.Office365Backup.Models.CJobConfig.jobDetails.isOneDriveSelected = userOption.IsSelected;
+                        SelectedUsersOrSites = ItemCount.ToString();
                         SelectedDataSummary = isMailboxView ? "Mailbox" : "OneDrive";
-                        SelectedFolderCounta = "All Complete";
-                        draft.SelectedFolderCount = Itemcount.ToString();
+                        SelectedFolderCountText = "All Complete";
+                        draft.SelectedFolderCount = ItemCount.ToString();
                         draft.SelectedDataSummary = SelectedDataSummary;
                     }
 
@@ -184,17 +184,17 @@ namespace Solrevo.Office365Backup.ViewModels
 
                 // The count is held at zero or above even if a deselect arrives without a matching
                 // select.
-                if (Itemcount > 0) Itemcount--;
+                if (ItemCount > 0) ItemCount--;
                 if (targetJobList.Count == 0)
                 {
                     if (isMailboxView) m_job.isMailBoxSelected = false;
                     else m_job.isOneDriveSelected = false;
                 }
 
-                SelectedUsersOrSites = Itemcount.ToString();
+                SelectedUsersOrSites = ItemCount.ToString();
                 // The summary names only the services that still have users in the job.
                 SelectedDataSummary = m_job.MailBoxUsersList?.Count > 0 ? "Mailbox" : m_job.OneDriveUsersList?.Count > 0 ? "OneDrive" : null;
-                draft.SelectedFolderCount = Itemcount.ToString();
+                draft.SelectedFolderCount = ItemCount.ToString();
                 draft.SelectedDataSummary = isMailboxView ? "Mailbox" : "OneDrive";
                 RecalculateSelectedFolderPaths();
             }
@@ -514,11 +514,11 @@ namespace Solrevo.Office365Backup.ViewModels
         /// <summary>
         /// Loads the subfolders of an expanded node for both Mailbox and OneDrive navigation.
         /// </summary>
-        public async void SubfolderFetch(bool isexpended, bool isloaded, bool isfolder, string folderId, SelectableFolderNodeMail parentNode)
+        public async void SubfolderFetch(bool isExpanded, bool isLoaded, bool isFolder, string folderId, SelectableFolderNodeMail parentNode)
         {
             // The non-short-circuit | still gives the intended result here, because both operands
             // are plain bools.
-            if (!isexpended | isloaded || !isfolder || parentNode.IsLoadingInProgress)
+            if (!isExpanded | isLoaded || !isFolder || parentNode.IsLoadingInProgress)
                 return;
 
             parentNode.IsLoadingInProgress = true;
@@ -875,7 +875,7 @@ namespace Solrevo.Office365Backup.ViewModels
             set { isSelectiveBackup = value; OnPropertyChanged(nameof(IsSelectiveBackup)); OnPropertyChanged(nameof(BackupTypeLabel)); }
         }
 
-        public void intilization()
+        public void Initialize()
         {
             // Users already loaded keep their ticks, as the job keeps their picks; reset() empties
             // both for another tenant or job.
@@ -909,12 +909,12 @@ namespace Solrevo.Office365Backup.ViewModels
             m_job = m_objJob = CJobConfig.jobDetails;
             try
             { 
-                string erorr = null;
+                string error = null;
                 // A token or user-fetch failure leaves the lists unchanged, and exceptions are
                 // only written to the console.
-                var token = new TokkenHandler(m_objJob.SourceCredential.TenantId, m_objJob.SourceCredential.ClientId, m_objJob.SourceCredential.ClientSecret).GetToken(ref erorr);
+                var token = new TokkenHandler(m_objJob.SourceCredential.TenantId, m_objJob.SourceCredential.ClientId, m_objJob.SourceCredential.ClientSecret).GetToken(ref error);
                 var useroperations = new MOCommunicator.UserOperations();
-                var items = useroperations.GetUsers(token, ref erorr);
+                var items = useroperations.GetUsers(token, ref error);
                 if (items != null)
                 {
                     Application.Current.Dispatcher.Invoke(() =>
@@ -923,13 +923,13 @@ namespace Solrevo.Office365Backup.ViewModels
                         otherViewNodes.Clear();
                         Users.Clear();
                         MailList.Clear();
-                        OneListUser.Clear();
+                        OneDriveList.Clear();
                         foreach (var user in items)
                         {
                             MailList.Add(new UserModel { UserName = user.DisplayName, UserId = user.Id, IsSelected = false });
-                            OneListUser.Add(new UserModel { UserName = user.DisplayName, UserId = user.Id, IsSelected = false });
+                            OneDriveList.Add(new UserModel { UserName = user.DisplayName, UserId = user.Id, IsSelected = false });
                         }
-                        // MailList and OneListUser are filled from the same user set, so both
+                        // MailList and OneDriveList are filled from the same user set, so both
                         // views show the same users, each with its own selection state.
                         PopulateUsersBasedOnView();
                     });
@@ -945,18 +945,18 @@ namespace Solrevo.Office365Backup.ViewModels
             SelectedDataSummary = null;
             Users.Clear();
             MailList.Clear();
-            OneListUser.Clear();
+            OneDriveList.Clear();
         }
 
         public void PopulateUsersBasedOnView()
         {
-            // This flag makes OnUserselection skip updating MailList and OneListUser while the
-            // loop below replays them. OnUserselection awaits only for OneDrive, so the flag may
+            // This flag makes OnUserSelection skip updating MailList and OneDriveList while the
+            // loop below replays them. OnUserSelection awaits only for OneDrive, so the flag may
             // already be false by the time that async work finishes.
             isLoadingView = true;
             Users.Clear();
 
-            var currentCollection = ActiveView == "Mailbox" ? MailList : OneListUser;
+            var currentCollection = ActiveView == "Mailbox" ? MailList : OneDriveList;
 
             foreach (var user in currentCollection)
             {
@@ -968,14 +968,14 @@ namespace Solrevo.Office365Backup.ViewModels
                 )
                 { UserId = user.UserId };
 
-                userOption.SelectionChanged += OnUserselection;
+                userOption.SelectionChanged += OnUserSelection;
                 Users.Add(userOption);
 
                 if (user.IsSelected)
                 {
                     // Already-selected users are replayed so their root nodes and job entries are
                     // rebuilt where the tab's tree lacks them.
-                    OnUserselection(user.UserId, true, userOption);
+                    OnUserSelection(user.UserId, true, userOption);
                 }
             }
             isLoadingView = false;
@@ -1218,7 +1218,7 @@ namespace Solrevo.Office365Backup.ViewModels
         private CommonAPI.Job m_objJob = Solrevo.Office365Backup.Models.CJobConfig.jobDetails;
         public string SelectedUsersOrSites;
         public string SelectedDataSummary;
-        public string SelectedFolderCounta;
-        public int Itemcount;
+        public string SelectedFolderCountText;
+        public int ItemCount;
     }
 }

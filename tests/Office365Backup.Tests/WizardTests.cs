@@ -77,14 +77,14 @@ public class WizardTests
     {
         CJobConfig.jobDetails = new CommonAPI.Job();
         var destination = new DestinationStepViewModel();
-        destination.IsMailIncremtal = true;
+        destination.IsMailboxIncremental = true;
         destination.IsMailboxEnabled = true;
         destination.IsOneDriveEnabled = true;
-        destination.IsOnedriveIncremkental = true;
+        destination.IsOneDriveIncremental = true;
         Assert.True(CJobConfig.jobDetails.incrementalMigration && CJobConfig.jobDetails.incrementalOndrive);
 
         CultureInfo.CurrentCulture = new CultureInfo("th-TH");
-        destination.IssharePointIncremkental = true;
+        destination.IsSharePointIncremental = true;
         destination.IsSharePointEnabled = true;
         Assert.True(CJobConfig.jobDetails.incrementalSharePoint);
         var day = destination.SharePointStartDate;
