@@ -13,7 +13,7 @@ namespace Solrevo.Office365Backup
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            DatabaseHandler.intelizationDatabase(new LogGenerator());
+            DatabaseHandler.InitializeDatabase(new LogGenerator());
             new Window1().Show();
         }
     }

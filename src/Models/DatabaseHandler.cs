@@ -22,7 +22,7 @@ public class DatabaseHandler
 
     private static string connectionString = $"Data source={dbpath}; Version=3;";
 
-    public static void intelizationDatabase(LogGenerator logger)
+    public static void InitializeDatabase(LogGenerator logger)
     {
         try
         {
@@ -30,7 +30,7 @@ public class DatabaseHandler
             if (!File.Exists(dbpath))
             {
                 SQLiteConnection.CreateFile(dbpath);
-                logger.WriteLog("new database create", 23, "intelizationDatabase");
+                logger.WriteLog("new database create", 23, "InitializeDatabase");
             }
             using var connection = new SQLiteConnection(connectionString);
             connection.Open();
@@ -41,7 +41,7 @@ public class DatabaseHandler
         }
         catch (Exception ex)
         {
-            logger.WriteLog(ex.Message, 44, "intelizationDatabase");
+            logger.WriteLog(ex.Message, 44, "InitializeDatabase");
         }
 
     }

@@ -32,7 +32,7 @@ namespace Solrevo.Office365Backup.Views
         /// The About dialog is modal and owned by the hosting window, so it stays above that window
         /// and blocks it until closed.
         /// </summary>
-        private void HelpBtn_Clickab(object sender, System.Windows.RoutedEventArgs e)
+        private void HelpBtn_ClickAbout(object sender, System.Windows.RoutedEventArgs e)
         {
             var popWindow = new HelpPopView()
             {
