@@ -299,9 +299,8 @@ namespace Solrevo.Office365Backup.ViewModels
         private void OpenBackupHistory(string jobId)
         {
             if (string.IsNullOrEmpty(jobId)) return;
-            string error = "";
             JobidTask = jobId;
-            _shell.ShowMonitoringDetail(this.JobidTask, error); // Use ViewModel as data context
+            _shell.ShowMonitoringDetail(this.JobidTask, ""); // Use ViewModel as data context
 
         }
         public void SelectRow(string jobId)

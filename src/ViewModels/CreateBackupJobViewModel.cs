@@ -572,7 +572,6 @@ namespace Solrevo.Office365Backup.ViewModels
                 {
                     return ;
                 }
-                var repo = new CredentialXmlRepository(EnumDomainRole.Source);
                 TokkenHandler tokkenHandler = new TokkenHandler(TenantId, ClientId, ClientSecret);
                 // Test to get the Azure Access Tocken 
                 string error = "";
@@ -691,10 +690,9 @@ namespace Solrevo.Office365Backup.ViewModels
                 if (selectedCredential != null)
                 {
                     // Mark this account as active
-                    var repos = new CredentialXmlRepository(EnumDomainRole.Source);
                     // Choosing an account writes it as the active credential in storage and on the
                     // shared job. The IsSelected flags in the list are left as the view sets them.
-                    repos.WriteActive(selectedCredential);
+                    repo.WriteActive(selectedCredential);
 
                     // Update Job Config
                     UseAccount(selectedCredential);
@@ -906,9 +904,7 @@ namespace Solrevo.Office365Backup.ViewModels
                 CJobConfig.jobDetails.Name = jobName;
                 // A new Guid is assigned on every refresh, so the id changes each time steps 4 or
                 // 5 are passed. The id in effect is the one set by the last refresh.
-                Guid guid = Guid.NewGuid();
-                var path = CJobConfig.jobDetails.DestinationPath;
-                CJobConfig.jobDetails.Id = guid.ToString();    
+                CJobConfig.jobDetails.Id = Guid.NewGuid().ToString();    
                 Draft.AccountName = DomainAccount;
                 Draft.BackupSource = SelectedBackupSource;
                 Draft.SourceType = SelectedBackupSource == "SharePoint"
@@ -1020,9 +1016,9 @@ namespace Solrevo.Office365Backup.ViewModels
                         Draft.SelectedUsersOrSites = (selectedUserCount + MailBoxCount + OnedriveCount).ToString();
                         Draft.SelectedFolderCount = "All Complete";
                     }
-                    foreach (string path1 in SharePointDataSelection.SelectedPaths)
+                    foreach (string path in SharePointDataSelection.SelectedPaths)
                     {
-                        Draft.SelectedPaths.Add(path1);
+                        Draft.SelectedPaths.Add(path);
                     }
                 }
                 else

@@ -84,7 +84,6 @@ public sealed class ReportsLogsViewModel : ViewModelBase
             MessageBox.Show("Matched job not found in history.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             return;
         }
-        var selectedFolders = "";
         var folders = new XmlUserMappingService().Read(matchedJob.jobid);
         // Falls back to the Teams session type when the job has no folder mappings or the stored
         // type name does not parse.
@@ -95,7 +94,7 @@ public sealed class ReportsLogsViewModel : ViewModelBase
             catch (Exception) { jobType = TypeEnum.MicrosoftTeamSessionBackup; }
         }
         var win = new SessionViewPop();
-        win.LoadSessionBackup(currentJobId, sessionId, jobType, selectedFolders);
+        win.LoadSessionBackup(currentJobId, sessionId, jobType, "");
         win.ShowDialog();
     }
     private HistoryJobsModel _selectedJob;

@@ -30,8 +30,7 @@ public class SessionViewModel : ViewModelBase
     {
         if (string.IsNullOrEmpty(jobId))
             return;
-        var sessionsids = "";
         JobId = jobId;
-        _shell.ShowMonitoringDetail(JobId, sessionsids);
+        _shell.ShowMonitoringDetail(JobId, "");
     }
 }

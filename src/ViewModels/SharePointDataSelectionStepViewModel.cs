@@ -742,13 +742,12 @@ namespace Solrevo.Office365Backup.ViewModels
                 try
                 {
                     var api = new SitesOperations();
-                    var driveItem = "";
                     var driveItems = await api.GetSharePointItemsAsync(
                         token,
                         siteId,
                         driveId,
                         folderNode.Id,
-                        driveItem);
+                        "");
 
                     folderNode.IsLoaded = true;
 

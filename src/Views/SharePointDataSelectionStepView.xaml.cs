@@ -22,13 +22,12 @@ namespace Solrevo.Office365Backup.Views
             if (!e.Handled)
             {
                 e.Handled = true;
-                var parent = MainScrollViewer;
                 var eventArg = new System.Windows.Input.MouseWheelEventArgs(e.MouseDevice, e.Timestamp, e.Delta)
                 {
                     RoutedEvent = MouseWheelEvent,
                     Source = sender
                 };
-                parent.RaiseEvent(eventArg);
+                MainScrollViewer.RaiseEvent(eventArg);
             }
         }
     }
